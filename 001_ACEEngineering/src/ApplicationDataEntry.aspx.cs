@@ -9,7 +9,7 @@ using System.Data;
 using System.IO;
 using Microsoft.ACEEngineering.Utility;
 using Microsoft.AceEngineering.SPM.SPMCustomDataEntity;
-using Microsoft.AceEngineering.SPM.SPMExceptionLogger;
+using Microsoft.ACEEngineering.SPM.ErrorHandling;
 using Microsoft.AceEngineering.SPM.SPMBusinessLayer;
 using Microsoft.Security.Application;
 using System.Web.Security;

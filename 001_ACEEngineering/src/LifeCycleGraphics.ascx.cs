@@ -7,7 +7,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Microsoft.ApplicationBlocks.Data;
 using Microsoft.AceEngineering.SPM.SPMBusinessLayer;
-using Microsoft.ACEEngineering.SPM.DataLayer;
+using Microsoft.AceEngineering.SPM.SPMDataLayer;
 
 public partial class Controls_LifeCycleGraphics : System.Web.UI.UserControl
 {

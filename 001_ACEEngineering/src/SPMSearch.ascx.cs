@@ -8,7 +8,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Microsoft.ApplicationBlocks.Data;
-using Microsoft.ACEEngineering.SPM.DataLayer;
+using Microsoft.AceEngineering.SPM.SPMDataLayer;
 using Microsoft.AceEngineering.SPM.SPMBusinessLayer;
 using Microsoft.ACEEngineering.Utility;
 using Microsoft.AceEngineering.SPM.SPMCustomDataEntity;

@@ -660,4 +660,68 @@ namespace Microsoft.AceEngineering.SPM.SPMCustomDataEntity
 
 	}
 	#endregion
+	#region AssesmentCDE
+	public class AssesmentCDE
+	{
+		#region Variables
+		private long sortOrder;
+		private string category;
+		private string question;
+		private string answer;
+		#endregion
+	 
+		#region Properties
+		public long SortOrder
+		{
+			get{return sortOrder;}
+			set{sortOrder = value;}
+		}
+		public string Category
+		{
+			get{return category;}
+			set{category = value;}
+		}
+		public string Question
+		{
+			get{return question;}
+			set{question = value;}
+		}
+		public string Answer
+		{
+			get{return answer;}
+			set{answer = value;}
+		}
+		#endregion
+
+	}
+	#endregion
+	#region UserADData
+	public class UserADData
+	{
+		#region Variables
+		private string name;
+		private string alias;
+		private string email;
+		#endregion
+	 
+		#region Properties
+		public string Name
+		{
+			get{return name;}
+			set{name = value;}
+		}
+		public string Alias
+		{
+			get{return alias;}
+			set{alias = value;}
+		}
+		public string Email
+		{
+			get{return email;}
+			set{email = value;}
+		}
+		#endregion
+
+	}
+	#endregion
 }

@@ -2,7 +2,7 @@ using System;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Text;
-using Microsoft.ACEEngineering.SPM.DataLayer;
+using Microsoft.AceEngineering.SPM.SPMDataLayer;
 using Microsoft.ApplicationBlocks.Data;
 using System.Data.SqlClient;
 using System.Web.SessionState;

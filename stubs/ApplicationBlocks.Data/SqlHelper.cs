@@ -1,0 +1,117 @@
+// Stand-in for the Data Access Application Block's SqlHelper (Microsoft.ApplicationBlocks.Data),
+// which no registry serves: only the members the project calls, on real SqlClient.
+using System.Data;
+using System.Data.SqlClient;
+
+namespace Microsoft.ApplicationBlocks.Data
+{
+    public sealed class SqlHelper
+    {
+        private SqlHelper() { }
+
+        private static SqlCommand CreateCommand(SqlConnection connection, CommandType commandType, string commandText, SqlParameter[] commandParameters)
+        {
+            SqlCommand command = new SqlCommand(commandText, connection);
+            command.CommandType = commandType;
+            if (commandParameters != null)
+            {
+                foreach (SqlParameter p in commandParameters)
+                {
+                    if (p == null) continue;
+                    // An input parameter left without a value goes as NULL, as the block did.
+                    if ((p.Direction == ParameterDirection.Input || p.Direction == ParameterDirection.InputOutput) && p.Value == null)
+                        p.Value = System.DBNull.Value;
+                    command.Parameters.Add(p);
+                }
+            }
+            return command;
+        }
+
+        private static void Detach(SqlCommand command)
+        {
+            // Parameters can be passed to another command later only once this one lets them go.
+            command.Parameters.Clear();
+        }
+
+        public static int ExecuteNonQuery(string connectionString, CommandType commandType, string commandText)
+        {
+            return ExecuteNonQuery(connectionString, commandType, commandText, null);
+        }
+
+        public static int ExecuteNonQuery(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            using (SqlConnection connection = new SqlConnection(connectionString))
+            {
+                connection.Open();
+                SqlCommand command = CreateCommand(connection, commandType, commandText, commandParameters);
+                int result = command.ExecuteNonQuery();
+                Detach(command);
+                return result;
+            }
+        }
+
+        public static object ExecuteScalar(string connectionString, CommandType commandType, string commandText)
+        {
+            return ExecuteScalar(connectionString, commandType, commandText, null);
+        }
+
+        public static object ExecuteScalar(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            using (SqlConnection connection = new SqlConnection(connectionString))
+            {
+                connection.Open();
+                SqlCommand command = CreateCommand(connection, commandType, commandText, commandParameters);
+                object result = command.ExecuteScalar();
+                Detach(command);
+                return result;
+            }
+        }
+
+        public static DataSet ExecuteDataset(string connectionString, CommandType commandType, string commandText)
+        {
+            return ExecuteDataset(connectionString, commandType, commandText, null);
+        }
+
+        public static DataSet ExecuteDataset(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            using (SqlConnection connection = new SqlConnection(connectionString))
+            {
+                connection.Open();
+                SqlCommand command = CreateCommand(connection, commandType, commandText, commandParameters);
+                DataSet ds = new DataSet();
+                using (SqlDataAdapter adapter = new SqlDataAdapter(command))
+                {
+                    adapter.Fill(ds);
+                }
+                Detach(command);
+                return ds;
+            }
+        }
+
+        public static SqlDataReader ExecuteReader(string connectionString, CommandType commandType, string commandText)
+        {
+            return ExecuteReader(connectionString, commandType, commandText, null);
+        }
+
+        /// <summary>
+        /// The reader owns the connection: closing the reader closes it.
+        /// </summary>
+        public static SqlDataReader ExecuteReader(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
+        {
+            SqlConnection connection = new SqlConnection(connectionString);
+            try
+            {
+                connection.Open();
+                SqlCommand command = CreateCommand(connection, commandType, commandText, commandParameters);
+                SqlDataReader reader = command.ExecuteReader(CommandBehavior.CloseConnection);
+                Detach(command);
+                return reader;
+            }
+            catch
+            {
+                connection.Close();
+                throw;
+            }
+        }
+    }
+}
