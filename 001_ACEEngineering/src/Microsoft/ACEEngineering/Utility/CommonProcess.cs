@@ -235,7 +235,9 @@ namespace Microsoft.ACEEngineering.Utility
             {
                 string errorMsg;
 
-                switch (ex.Message.ToString())
+                // Mono's SqlException repeats the server's message on a second line, so the code is
+                // read from the first line.
+                switch (ex.Message.ToString().Split('\n')[0])
                 {
                     case "APMError001":
                         errorMsg = "Organization already exists at the selected level.";
