@@ -7,6 +7,7 @@ SITE=$ROOT/001_ACEEngineering
 DATA=${SPM_DATA:-$ROOT/.data}
 PGBIN=/usr/lib/postgresql/15/bin
 PGPORT=5433
+PGSOCK=${SPM_PGSOCK:-/tmp}
 export MONO_IOMAP=all
 export MONO_EVENTLOG_TYPE=local:$DATA/eventlog
 
@@ -26,13 +27,13 @@ start_pg() {
   if [ ! -f "$DATA/pg/PG_VERSION" ]; then
     runuser -u postgres -- "$PGBIN/initdb" -D "$DATA/pg" -U postgres --auth-local=trust --auth-host=scram-sha-256 >/dev/null
   fi
-  runuser -u postgres -- "$PGBIN/pg_ctl" -D "$DATA/pg" -o "-p $PGPORT -k /tmp -c listen_addresses=127.0.0.1" -l "$DATA/logs/postgresql.log" -w start >/dev/null
+  runuser -u postgres -- "$PGBIN/pg_ctl" -D "$DATA/pg" -o "-p $PGPORT -k $PGSOCK -c listen_addresses=127.0.0.1" -l "$DATA/logs/postgresql.log" -w start >/dev/null
   psql_admin -c "DO \$\$BEGIN IF NOT EXISTS (SELECT FROM pg_roles WHERE rolname='spm') THEN CREATE ROLE spm LOGIN PASSWORD 'spm'; END IF; END\$\$;" >/dev/null
   load_db SPM "$SITE/Database/SPM.sql" "$SITE"/Database/parts/*.sql
   load_db Portal "$ROOT"/005_MicrosoftInformationSecurityGALD/Database/Portal.sql
 }
 
-psql_admin() { psql -h /tmp -p $PGPORT -U postgres -X -q -v ON_ERROR_STOP=1 "$@"; }
+psql_admin() { psql -h $PGSOCK -p $PGPORT -U postgres -X -q -v ON_ERROR_STOP=1 "$@"; }
 
 load_db() { # name files... : creates and loads a database the first time only
   local db=$1; shift
@@ -64,6 +65,7 @@ start_web() {
 }
 
 start_all() {
+  if (echo > /dev/tcp/127.0.0.1/8080) 2>/dev/null; then echo "Port 8080 is taken: stop the running site first (scripts/stop.sh)." >&2; return 1; fi
   start_pg && start_sqlserver && start_web
 }
 
@@ -72,7 +74,6 @@ stop_all() {
   for name in fastcgi sqlserver; do
     [ -f "$DATA/$name.pid" ] && { kill "$(cat "$DATA/$name.pid")" 2>/dev/null; rm -f "$DATA/$name.pid"; }
   done
-  pkill -f "fastcgi-mono-server4.exe.*--applications=/:$SITE" 2>/dev/null
   [ -f "$DATA/pg/postmaster.pid" ] && runuser -u postgres -- "$PGBIN/pg_ctl" -D "$DATA/pg" -m fast -w stop >/dev/null
   return 0
 }

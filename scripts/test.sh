@@ -3,7 +3,6 @@
 set -e
 export SPM_DATA=${SPM_TEST_DATA:-/tmp/spm-test}
 . "$(dirname "$0")/services.sh"
-SPM_DATA=$ROOT/.data bash "$ROOT/scripts/stop.sh"
 stop_all
 rm -rf "$DATA"
 build
