@@ -115,9 +115,12 @@ public partial class Admin_Organization : System.Web.UI.Page
             tNode.Text = AntiXss.HtmlEncode(org.OrgName);
             tNode.Value = org.OrgID.ToString();
             nodes.Add(tNode);
-            tNode.Expanded = true;
             // Only nodes with children load on demand. Leaf nodes never show an expand control.
             tNode.PopulateOnDemand = (org.ChildCount > 0);
+            // Expanded is set after PopulateOnDemand (it was set before): Mono populates an
+            // on-demand node when it is expanded, and an expanded node never populated showed
+            // neither children nor an expand control.
+            tNode.Expanded = true;
         }
     }
 
@@ -150,6 +153,10 @@ public partial class Admin_Organization : System.Web.UI.Page
     }
     protected void tvOrganization_SelectedNodeChanged(Object sender, EventArgs e)
     {
+        // Mono raises this event also when Cancel or Add Organization clears the selection;
+        // there is no node then (and no edit form to show).
+        if (tvOrganization.SelectedNode == null)
+            return;
         pnlManageOrg.Visible = true;
         TreeNode node = tvOrganization.SelectedNode;
 
