@@ -56,6 +56,14 @@ start_sqlserver() {
   wait_port 1433 "The SQL Server stand-in"
 }
 
+start_slapd() { # the directory (stubs/ldap), loaded with its people the first time
+  mkdir -p "$DATA/ldap" "$DATA/logs"
+  sed -e "s|@DATA@|$DATA|g" -e "s|@LDAP@|$ROOT/stubs/ldap|g" "$ROOT/stubs/ldap/slapd.conf" > "$DATA/ldap/slapd.conf"
+  [ -f "$DATA/ldap/data.mdb" ] || slapadd -q -f "$DATA/ldap/slapd.conf" -l "$ROOT/stubs/ldap/people.ldif"
+  start_bg slapd /usr/sbin/slapd -d stats -h ldap://127.0.0.1:389/ -f "$DATA/ldap/slapd.conf"
+  wait_port 389 slapd
+}
+
 start_web() {
   start_bg fastcgi fastcgi-mono-server4 --applications=/:"$SITE" --socket=tcp:127.0.0.1:9000 --printlog
   mkdir -p "$DATA/nginx"
@@ -66,12 +74,12 @@ start_web() {
 
 start_all() {
   if (echo > /dev/tcp/127.0.0.1/8080) 2>/dev/null; then echo "Port 8080 is taken: stop the running site first (scripts/stop.sh)." >&2; return 1; fi
-  start_pg && start_sqlserver && start_web
+  start_pg && start_sqlserver && start_slapd && start_web
 }
 
 stop_all() {
   [ -f "$DATA/nginx/nginx.pid" ] && nginx -c "$DATA/nginx/nginx.conf" -s stop 2>/dev/null
-  for name in fastcgi sqlserver; do
+  for name in fastcgi sqlserver slapd; do
     [ -f "$DATA/$name.pid" ] && { kill "$(cat "$DATA/$name.pid")" 2>/dev/null; rm -f "$DATA/$name.pid"; }
   done
   [ -f "$DATA/pg/postmaster.pid" ] && runuser -u postgres -- "$PGBIN/pg_ctl" -D "$DATA/pg" -m fast -w stop >/dev/null

@@ -426,8 +426,9 @@ protected void Page_Load(object sender, System.EventArgs e)
 
             dirSearch = new DirectorySearcher(theDirectory);
             // The escaped alias is followed by an unescaped "*", so it matches accounts whose
-            // sAMAccountName starts with the input.
-            dirSearch.Filter = "(&(objectClass=person)(objectClass=user)(!objectClass=computer)(sAMAccountName=" + EscapeLdapFilterValue(strAlias) + "*))";
+            // sAMAccountName starts with the input. The NOT term was "(!objectClass=computer)",
+            // not standard syntax, which Mono's LDAP client refuses (Filter Error): now bracketed.
+            dirSearch.Filter = "(&(objectClass=person)(objectClass=user)(!(objectClass=computer))(sAMAccountName=" + EscapeLdapFilterValue(strAlias) + "*))";
             dirSearch.PropertiesToLoad.Add("mail");
             dirSearch.PropertiesToLoad.Add("cn");
             dirSearch.PropertiesToLoad.Add("sAMAccountName");
