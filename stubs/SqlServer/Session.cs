@@ -145,6 +145,14 @@ sealed partial class Session(TcpClient client, string pgBase)
         if (SessionSettings.IsMatch(sql)) { w.Done(0xFD, 0, 0, 0); return; }
         try
         {
+            // A batch that is only a procedure's name (optionally after EXEC) runs it, as in T-SQL.
+            if (Regex.Match(sql, @"^\s*(?:exec(?:ute)?\s+)?([\w.\[\]]+)\s*;?\s*$", RegexOptions.IgnoreCase) is { Success: true } bare
+                && !Regex.IsMatch(bare.Groups[1].Value, @"^(begin|commit|rollback|end|checkpoint|vacuum|analyze|reset|discard|abort|start)$", RegexOptions.IgnoreCase))
+            {
+                await Call(bare.Groups[1].Value, new List<Param>(), w);
+                w.Done(0xFD, 0, 0, 0);
+                return;
+            }
             await using var cmd = new NpgsqlCommand(sql, pg, tx);
             long rows = await RunSql(cmd, w, 0xFD);
             w.Done(0xFD, rows >= 0 ? TdsWriter.DoneCount : 0, 0, Math.Max(rows, 0));
