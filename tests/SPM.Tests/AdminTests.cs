@@ -8,6 +8,8 @@ namespace SPM.Tests
 {
     // Admin/ContactTypes.aspx, ManageAttributes.aspx, ManageScoreRanges.aspx and Organization.aspx
     // over HTTP.
+    // Joins the tests that publish the questionnaire: the score-range checks read its maximum.
+    [Collection("Assessment")]
     public class AdminTests
     {
         const string P = "ctl00$ContentPlaceHolder1$";
