@@ -29,7 +29,7 @@ start_pg() {
   fi
   runuser -u postgres -- "$PGBIN/pg_ctl" -D "$DATA/pg" -o "-p $PGPORT -k $PGSOCK -c listen_addresses=127.0.0.1" -l "$DATA/logs/postgresql.log" -w start >/dev/null
   psql_admin -c "DO \$\$BEGIN IF NOT EXISTS (SELECT FROM pg_roles WHERE rolname='spm') THEN CREATE ROLE spm LOGIN PASSWORD 'spm'; END IF; END\$\$;" >/dev/null
-  load_db SPM "$SITE/Database/SPM.sql" "$SITE"/Database/parts/*.sql
+  load_db SPM "$SITE/Database/SPM.sql"
   load_db Portal "$ROOT"/005_MicrosoftInformationSecurityGALD/Database/Portal.sql
 }
 
@@ -65,7 +65,7 @@ start_slapd() { # the directory (stubs/ldap), loaded with its people the first t
 }
 
 start_web() {
-  start_bg fastcgi fastcgi-mono-server4 --applications=/:"$SITE" --socket=tcp:127.0.0.1:9000 --printlog
+  start_bg fastcgi fastcgi-mono-server4 --applications=/SPM:"$SITE" --socket=tcp:127.0.0.1:9000 --printlog
   mkdir -p "$DATA/nginx"
   sed -e "s|@DATA@|$DATA|g" -e "s|@SITE@|$SITE|g" "$ROOT/scripts/nginx.conf" > "$DATA/nginx/nginx.conf"
   nginx -c "$DATA/nginx/nginx.conf"

@@ -5,5 +5,5 @@ set -e
 build
 stop_all
 start_all
-echo "SPM is running at http://127.0.0.1:8080/ - sign in as localhost\\<alias> (any password), e.g. localhost\\admin."
+echo "SPM is running at http://127.0.0.1:8080/SPM/ - sign in as localhost\\<alias> (any password), e.g. localhost\\admin."
 echo "Stop it with scripts/stop.sh."

@@ -223,7 +223,9 @@ public partial class ApplicationDataEntry : System.Web.UI.Page, IRequiresSession
                 {
                     Session["appUpd"] = "true";
                     int id = int.Parse(Request.QueryString["id"]);
-                    Response.Redirect("~/Application/ApplicationDataEntryView.aspx?ID=" + id);
+                    // Mended: the redirect no longer ends the request with a ThreadAbortException,
+                    // which the catch below took for a failure and sent to the error page.
+                    Response.Redirect("~/Application/ApplicationDataEntryView.aspx?ID=" + id, false);
                 }
             }
             catch (Exception ex)
@@ -521,7 +523,9 @@ public partial class ApplicationDataEntry : System.Web.UI.Page, IRequiresSession
                 string newAppId = ApplicationsBL.InsertApplication(app, attributeID, contactXML);
                 Session["finishAdd"] = "true";
 
-                Response.Redirect("~/Application/ApplicationDataEntry.aspx");
+                // Mended: the redirect no longer ends the request with a ThreadAbortException,
+                // which the catch below took for a failure and sent to the error page.
+                Response.Redirect("~/Application/ApplicationDataEntry.aspx", false);
             }
             catch (Exception ex)
             {

@@ -41,10 +41,11 @@ CREATE TABLE "WidgetInstance" (
     CONSTRAINT "WidgetInstance_User_Widget" UNIQUE ("UserId", "WidgetId")
 );
 
+-- A widget's Url is its control's path from the web root; the example site is mounted at /SPM.
 INSERT INTO "Widget" ("Name", "Url", "Description", "IsDefault", "DefaultState", "OrderNo") VALUES
-    ('Welcome', 'Widgets/Note.ascx', 'A word of welcome.', true, 'Welcome to the security portal.', 1),
-    ('Notes', 'Widgets/Note.ascx', 'A note of your own.', true, 'Nothing noted yet.', 2),
-    ('Links', 'Widgets/Note.ascx', 'Where to go next.', false, 'SPM: /Home.aspx', 3);
+    ('Welcome', 'SPM/Widgets/Note.ascx', 'A word of welcome.', true, 'Welcome to the security portal.', 1),
+    ('Notes', 'SPM/Widgets/Note.ascx', 'A note of your own.', true, 'Nothing noted yet.', 2),
+    ('Links', 'SPM/Widgets/Note.ascx', 'Where to go next.', false, 'SPM: /SPM/Home.aspx', 3);
 
 -- IsRegistered: whether the alias has a user (CreateDefaultWidgets makes him).
 CREATE OR REPLACE FUNCTION "IsUserRegistered"("UserAlias" varchar, OUT "IsRegistered" boolean)

@@ -9,12 +9,12 @@ using System.Text.RegularExpressions;
 namespace SPM.Tests
 {
     /// <summary>
-    /// A browser for the started site (http://127.0.0.1:8080): signs in as localhost\alias, keeps
+    /// A browser for the started site (http://127.0.0.1:8080/SPM): signs in as localhost\alias, keeps
     /// the session cookie, follows redirects and posts WebForms forms back with their fields.
     /// </summary>
     public class SiteClient
     {
-        public const string Root = "http://127.0.0.1:8080";
+        public const string Root = "http://127.0.0.1:8080/SPM";
         private readonly HttpClient http;
 
         public string Html { get; private set; }
