@@ -79,6 +79,7 @@ start_all() {
 
 stop_all() {
   [ -f "$DATA/nginx/nginx.pid" ] && nginx -c "$DATA/nginx/nginx.conf" -s stop 2>/dev/null
+  for _ in $(seq 1 50); do [ -f "$DATA/nginx/nginx.pid" ] || break; sleep 0.2; done
   for name in fastcgi sqlserver slapd; do
     [ -f "$DATA/$name.pid" ] && { kill "$(cat "$DATA/$name.pid")" 2>/dev/null; rm -f "$DATA/$name.pid"; }
   done
