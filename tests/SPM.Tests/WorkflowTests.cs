@@ -10,6 +10,8 @@ namespace SPM.Tests
     // The workflow page (lifecycles and tasks) and the score range - task mapping, over HTTP.
     // There is one active workflow, shared with other tests: these add to it and never assume
     // they are alone in it.
+    // Submitting a workflow replaces its tasks, so this joins the tests that map and read them.
+    [Collection("Assessment")]
     public class WorkflowTests
     {
         const string WorkflowPage = "/Admin/Workflow/Workflow.aspx", MappingPage = "/Admin/Workflow/TaskMapping.aspx";
