@@ -1,5 +1,6 @@
 // Stand-in for the Data Access Application Block's SqlHelper (Microsoft.ApplicationBlocks.Data),
 // which no registry serves: only the members the project calls, on real SqlClient.
+using System;
 using System.Data;
 using System.Data.SqlClient;
 
@@ -33,6 +34,21 @@ namespace Microsoft.ApplicationBlocks.Data
             command.Parameters.Clear();
         }
 
+        /// <summary>
+        /// Runs the command on a connection of its own, closed when done.
+        /// </summary>
+        private static T Execute<T>(string connectionString, CommandType commandType, string commandText, SqlParameter[] commandParameters, Func<SqlCommand, T> run)
+        {
+            using (SqlConnection connection = new SqlConnection(connectionString))
+            {
+                connection.Open();
+                SqlCommand command = CreateCommand(connection, commandType, commandText, commandParameters);
+                T result = run(command);
+                Detach(command);
+                return result;
+            }
+        }
+
         public static int ExecuteNonQuery(string connectionString, CommandType commandType, string commandText)
         {
             return ExecuteNonQuery(connectionString, commandType, commandText, null);
@@ -40,14 +56,7 @@ namespace Microsoft.ApplicationBlocks.Data
 
         public static int ExecuteNonQuery(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
         {
-            using (SqlConnection connection = new SqlConnection(connectionString))
-            {
-                connection.Open();
-                SqlCommand command = CreateCommand(connection, commandType, commandText, commandParameters);
-                int result = command.ExecuteNonQuery();
-                Detach(command);
-                return result;
-            }
+            return Execute(connectionString, commandType, commandText, commandParameters, command => command.ExecuteNonQuery());
         }
 
         public static object ExecuteScalar(string connectionString, CommandType commandType, string commandText)
@@ -57,14 +66,7 @@ namespace Microsoft.ApplicationBlocks.Data
 
         public static object ExecuteScalar(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
         {
-            using (SqlConnection connection = new SqlConnection(connectionString))
-            {
-                connection.Open();
-                SqlCommand command = CreateCommand(connection, commandType, commandText, commandParameters);
-                object result = command.ExecuteScalar();
-                Detach(command);
-                return result;
-            }
+            return Execute(connectionString, commandType, commandText, commandParameters, command => command.ExecuteScalar());
         }
 
         public static DataSet ExecuteDataset(string connectionString, CommandType commandType, string commandText)
@@ -74,18 +76,15 @@ namespace Microsoft.ApplicationBlocks.Data
 
         public static DataSet ExecuteDataset(string connectionString, CommandType commandType, string commandText, params SqlParameter[] commandParameters)
         {
-            using (SqlConnection connection = new SqlConnection(connectionString))
+            return Execute(connectionString, commandType, commandText, commandParameters, command =>
             {
-                connection.Open();
-                SqlCommand command = CreateCommand(connection, commandType, commandText, commandParameters);
                 DataSet ds = new DataSet();
                 using (SqlDataAdapter adapter = new SqlDataAdapter(command))
                 {
                     adapter.Fill(ds);
                 }
-                Detach(command);
                 return ds;
-            }
+            });
         }
 
         public static SqlDataReader ExecuteReader(string connectionString, CommandType commandType, string commandText)
