@@ -14,8 +14,6 @@ namespace SPM.Tests
     {
         const string P = "ctl00$ContentPlaceHolder1$";
 
-        static string Unique(string prefix) { return prefix + " " + Guid.NewGuid().ToString("N").Substring(0, 8); }
-
         /// <summary>The grid's data row (from 0) that shows the text, or -1.</summary>
         static int Row(SiteClient site, string grid, string text)
         {
@@ -27,7 +25,6 @@ namespace SPM.Tests
         }
 
         /// <summary>The text of the alert the page shows, if any.</summary>
-        static string Alert(SiteClient site) { return Regex.Match(site.Html, "alert\\(\"(.*?)\"\\)").Groups[1].Value; }
 
         /// <summary>The name of the text box in the row being edited.</summary>
         static string EditBox(SiteClient site, string grid)
@@ -43,20 +40,20 @@ namespace SPM.Tests
             // The system contact type can be neither edited nor disabled.
             Assert.Matches("<td disabled=\"disabled\">(?:(?!</td>).)*Edit(?:(?!</tr>).)*>Application Owner<", site.Html);
 
-            string name = Unique("Type"), renamed = name + " B";
+            string name = SiteClient.Unique("Type"), renamed = name + " B";
             site.PostBack(null, site.Name("txtContactType"), name, site.Name("btnSave"), "Save");
             Assert.True(Row(site, Enabled, name) >= 0);
             // The same name in another case is refused (APMError014), so is none.
             site.PostBack(null, site.Name("txtContactType"), name.ToUpper(), site.Name("btnSave"), "Save");
-            Assert.Equal("Duplicate Contact Type was entered.", Alert(site));
+            Assert.Equal("Duplicate Contact Type was entered.", site.Alert());
             site.PostBack(null, site.Name("txtContactType"), "", site.Name("btnSave"), "Save");
-            Assert.Contains("Enter a contact type.", Alert(site));
+            Assert.Contains("Enter a contact type.", site.Alert());
 
             // A rename to a name taken is refused and the row stays in edit.
             int row = Row(site, Enabled, name);
             site.PostBack(P + Enabled, "__EVENTARGUMENT", "Edit$" + row);
             site.PostBack(P + Enabled, EditBox(site, Enabled), "application OWNER", "__EVENTARGUMENT", "Update$" + row);
-            Assert.Equal("Duplicate Contact Type was entered.", Alert(site));
+            Assert.Equal("Duplicate Contact Type was entered.", site.Alert());
             site.PostBack(P + Enabled, EditBox(site, Enabled), renamed, "__EVENTARGUMENT", "Update$" + row);
             Assert.Equal(-1, Row(site, Enabled, name));
             Assert.True(Row(site, Enabled, renamed) >= 0);
@@ -94,7 +91,7 @@ namespace SPM.Tests
         {
             const string Grid = "gridScoreRanges";
             SiteClient site = new SiteClient("admin");
-            string name = Unique("Range"), renamed = name + " B";
+            string name = SiteClient.Unique("Range"), renamed = name + " B";
 
             // While the questionnaire can score above every range, the page asks for a range at its
             // maximum score: the threshold is locked at it.
@@ -104,14 +101,14 @@ namespace SPM.Tests
             if (max[0] > max[1])
             {
                 Assert.Matches("value=\"" + max[0] + "\"[^>]*txtThreshold\"[^>]*disabled", site.Html);
-                site.PostBack(null, site.Name("txtScoreName"), Unique("Top"), site.Name("btnSave"), "Save");
+                site.PostBack(null, site.Name("txtScoreName"), SiteClient.Unique("Top"), site.Name("btnSave"), "Save");
                 Assert.DoesNotContain("pnlError", site.Html);
             }
 
             // Above every other threshold, so the grid sorted by range, descending, shows it first.
             int threshold = 2000000000 + new Random().Next(100000000);
             site.PostBack(null, site.Name("txtScoreName"), name, site.Name("txtThreshold"), threshold.ToString(), site.Name("btnSave"), "Save");
-            Assert.Equal("", Alert(site));
+            Assert.Equal("", site.Alert());
             site.PostBack(P + Grid, "__EVENTARGUMENT", "Sort$ScoreRangeValue");
             site.PostBack(P + Grid, "__EVENTARGUMENT", "Sort$ScoreRangeValue");
             Assert.Equal(0, Row(site, Grid, name));
@@ -119,10 +116,10 @@ namespace SPM.Tests
             Assert.Equal(threshold, ScoreRangeBL.GetQuestionMaxAnswerWts()[1]);
 
             // A threshold that is taken, or no number, is refused.
-            site.PostBack(null, site.Name("txtScoreName"), Unique("Range"), site.Name("txtThreshold"), threshold.ToString(), site.Name("btnSave"), "Save");
-            Assert.Equal("The new defined score threshold conflicts with existing threshold value in system.", Alert(site));
-            site.PostBack(null, site.Name("txtScoreName"), Unique("Range"), site.Name("txtThreshold"), "ten", site.Name("btnSave"), "Save");
-            Assert.Contains("The threshold must be a whole number.", Alert(site));
+            site.PostBack(null, site.Name("txtScoreName"), SiteClient.Unique("Range"), site.Name("txtThreshold"), threshold.ToString(), site.Name("btnSave"), "Save");
+            Assert.Equal("The new defined score threshold conflicts with existing threshold value in system.", site.Alert());
+            site.PostBack(null, site.Name("txtScoreName"), SiteClient.Unique("Range"), site.Name("txtThreshold"), "ten", site.Name("btnSave"), "Save");
+            Assert.Contains("The threshold must be a whole number.", site.Alert());
 
             site.PostBack(P + Grid, "__EVENTARGUMENT", "Edit$0");
             site.PostBack(P + Grid, EditBox(site, Grid), renamed, "__EVENTARGUMENT", "Update$0");
@@ -151,7 +148,7 @@ namespace SPM.Tests
         {
             const string Tree = P + "tvOrganization";
             SiteClient site = new SiteClient("admin").Get("/Admin/Organization.aspx");
-            string top = Unique("Org"), child = Unique("Unit"), renamed = child + " B";
+            string top = SiteClient.Unique("Org"), child = SiteClient.Unique("Unit"), renamed = child + " B";
             AddOrg(site, top, null);
             AddOrg(site, child, top);
             Assert.EndsWith("/Admin/Organization.aspx", site.Url);
@@ -172,10 +169,10 @@ namespace SPM.Tests
 
             // A name its siblings have (in any case), and a move to the top level, are refused.
             AddOrg(site, renamed.ToUpper(), top);
-            Assert.Equal("Organization already exists at the selected level.", Alert(site));
+            Assert.Equal("Organization already exists at the selected level.", site.Alert());
             site.PostBack(Tree, "__EVENTARGUMENT", Node(site, renamed));
             site.PostBack(null, site.Name("ddlOrgParent"), "0", site.Name("btnSubmit"), "Save");
-            Assert.Equal("Lower Level Organizations cannot be moved to the top level.", Alert(site));
+            Assert.Equal("Lower Level Organizations cannot be moved to the top level.", site.Alert());
 
             // Delete shows on selecting a node afresh (a node already selected raises no event).
             site.PostBack(null, site.Name("btnCancel"), "Cancel");

@@ -15,12 +15,10 @@ namespace SPM.Tests
     {
         const string Entry = "/Application/ApplicationDataEntry.aspx", View = "/Application/ApplicationDataEntryView.aspx";
 
-        static string Unique(string prefix) { return prefix + " " + Guid.NewGuid().ToString("N").Substring(0, 8); }
-
         /// <summary>A new top-level organization's ID.</summary>
         public static int NewOrganization()
         {
-            string name = Unique("Org");
+            string name = SiteClient.Unique("Org");
             OrganizationBL.UpdateOrgByOrgID(0, name, 0, "admin");
             foreach (DataRow row in EVMETIAAssessmentBL.dsLoadDataSet("SPM_spGetFlatOrgList").Tables[0].Rows)
                 if (row["OrgName"].ToString() == name) return (int)row["OrgID"];
@@ -30,7 +28,7 @@ namespace SPM.Tests
         /// <summary>A new enabled contact type's ID.</summary>
         public static string NewContactType()
         {
-            string name = Unique("Type");
+            string name = SiteClient.Unique("Type");
             ContactTypesBL.InsertContactType(name, "admin");
             return ContactTypesBL.GetEnabledContactTypes("ASC").Find(t => t.ContactType == name).ContactTypeID;
         }
@@ -76,7 +74,7 @@ namespace SPM.Tests
         [Fact]
         public void AddWithContactsAndAttributeThenFindByNameAndView()
         {
-            string name = Unique("App"), typeID = NewContactType();
+            string name = SiteClient.Unique("App"), typeID = NewContactType();
             int org = NewOrganization();
             SiteClient site = new SiteClient("admin").Get(Entry);
             AddContact(site, "alice", typeID);
@@ -108,7 +106,7 @@ namespace SPM.Tests
         [Fact]
         public void FindByIdAndRefuseNonNumericId()
         {
-            string name = Unique("App");
+            string name = SiteClient.Unique("App");
             int id = NewApplication(name);
             Assert.Contains("<option value=\"" + id + "\">" + name + "(" + id + ")</option>", Search(new SiteClient("admin"), "1", id.ToString()));
             Assert.Contains("Invalid Application ID was entered.", Search(new SiteClient("admin"), "1", "abc"));
@@ -117,7 +115,7 @@ namespace SPM.Tests
         [Fact]
         public void EditChangesDataAndDeletesContact()
         {
-            string name = Unique("App");
+            string name = SiteClient.Unique("App");
             int id = NewApplication(name);
             SiteClient site = new SiteClient(UsersTests.NewUser(false, true)).Get(Entry + "?action=edit&id=" + id);
             Assert.Contains("contact1@example.com", site.Html);
@@ -135,7 +133,7 @@ namespace SPM.Tests
         [Fact]
         public void ContactsAndOwnerCountAsContacts()
         {
-            int id = NewApplication(Unique("App"));
+            int id = NewApplication(SiteClient.Unique("App"));
             Assert.NotEqual(0, EVMETIAAssessmentBL.RestictUpdatesToContacts(id, "contact1"));
             Assert.NotEqual(0, EVMETIAAssessmentBL.RestictUpdatesToContacts(id, "ADMIN"));
             Assert.Equal(0, EVMETIAAssessmentBL.RestictUpdatesToContacts(id, "someone"));
@@ -144,7 +142,7 @@ namespace SPM.Tests
         [Fact]
         public void CopyIsANewApplicationOwnedByTheCopier()
         {
-            string name = Unique("App"), copier = UsersTests.NewUser(false, true);
+            string name = SiteClient.Unique("App"), copier = UsersTests.NewUser(false, true);
             int id = NewApplication(name);
             SiteClient site = new SiteClient(copier).Get(View + "?ID=" + id);
             site.PostBack(site.Target("lnkCopy"));
@@ -163,7 +161,7 @@ namespace SPM.Tests
         [Fact]
         public void BadInputIsRefusedWithThePagesMessage()
         {
-            string name = Unique("App");
+            string name = SiteClient.Unique("App");
             NewApplication(name);
             SiteClient site = new SiteClient("admin").Get(Entry);
             site.PostBack(null, site.Name("txtStartDate"), "someday", site.Name("btnSubmit"), "Submit");

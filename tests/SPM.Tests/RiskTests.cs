@@ -18,9 +18,6 @@ namespace SPM.Tests
     {
         const string Questionnaire = "/Workflow/Default.aspx", Tasks = "/Workflow/Tasks.aspx";
 
-        static string Unique(string prefix) { return prefix + " " + Guid.NewGuid().ToString("N").Substring(0, 8); }
-        static string Alert(SiteClient site) { return Regex.Match(site.Html, "alert\\(\"(.*?)\"\\)").Groups[1].Value; }
-
         /// <summary>A category with one question, answers "No" (weight 0) and "Yes" (weight yesWt), added on the questions page and published.</summary>
         static string PublishQuestion(string category, string question, int yesWt)
         {
@@ -43,7 +40,7 @@ namespace SPM.Tests
             {
                 DataRow[] rows = ScoreRangeTaskBL.dsLoadDataSet("SPM_spGetScoreRangesList").Tables[0].Select("ThresholdValue = " + threshold);
                 if (rows.Length > 0) return (int)rows[0]["ScoreRangeID"];
-                try { ScoreRangeBL.SaveNewScoreRange(Unique("Risk"), threshold, "admin"); }
+                try { ScoreRangeBL.SaveNewScoreRange(SiteClient.Unique("Risk"), threshold, "admin"); }
                 catch (Exception) when (i == 0) { }   // another test added it meanwhile
             }
         }
@@ -64,17 +61,17 @@ namespace SPM.Tests
         [Fact]
         public void AnswersAreSavedThenSubmittedScoredAndLocked()
         {
-            string name = Unique("Risk"), question = "Takes payments " + name + "?";
+            string name = SiteClient.Unique("Risk"), question = "Takes payments " + name + "?";
             string category = PublishQuestion(name, question, 4);
             try
             {
-                int app = ApplicationTests.NewApplication(Unique("App"));
+                int app = ApplicationTests.NewApplication(SiteClient.Unique("App"));
                 int[] max = ScoreRangeBL.GetQuestionMaxAnswerWts();
                 if (max[0] > max[1]) Range(max[0]);   // else the page refuses answers that could score above every range
 
                 SiteClient site = new SiteClient("admin").Get(Questionnaire);
                 site.PostBack(null, site.Name("rdsearchType"), "1", site.Name("txtSearch"), "abc", site.Name("btnSearch"), "Search");
-                Assert.Contains("Invalid Application ID was entered.", Alert(site));
+                Assert.Contains("Invalid Application ID was entered.", site.Alert());
                 site = Find(Questionnaire, app);
                 Assert.Contains("In Progress", site.Html);
 
@@ -94,13 +91,13 @@ namespace SPM.Tests
                     score += (int)pick["AnswerWt"];
                 }
                 site.PostBack(null, form.Concat(new[] { site.Name("btnSave"), "Save" }).ToArray());
-                Assert.Equal("The answers were successfully saved into the system.", Alert(site));
+                Assert.Equal("The answers were successfully saved into the system.", site.Alert());
                 Assert.Equal(-1, EVMETIAAssessmentBL.GetValidateScoreExist(app));
 
                 site.Get(Questionnaire + "?ID=" + app);
                 Assert.Matches("<option[^>]*selected[^>]*value=\"" + yes + "\"", site.Html);
                 site.PostBack(null, site.Name("btnSubmit"), "Submit");
-                Assert.Equal("The answers were successfully submitted to the system.", Alert(site));
+                Assert.Equal("The answers were successfully submitted to the system.", site.Alert());
                 Assert.Equal(score, EVMETIAAssessmentBL.GetValidateScoreExist(app));
 
                 // Locked: shown as answered, with no Save or Submit, and refused if sent again.
@@ -135,7 +132,7 @@ namespace SPM.Tests
                 if (TaskID(mapped) == null) WorkflowTests.AddToWorkflow("WF " + id, "Risk LC " + id, mapped, "Other LC " + id, other);
                 ScoreRangeTaskBL.CreateMapping(Range(0), TaskID(mapped), "admin");
                 ScoreRangeTaskBL.CreateMapping(Range(-new Random().Next(1000, int.MaxValue)), TaskID(other), "admin");
-                app = ApplicationTests.NewApplication(Unique("App"));
+                app = ApplicationTests.NewApplication(SiteClient.Unique("App"));
                 // Submitted with an answer that is not in the published questionnaire: scores 0.
                 EVMETIAAssessmentBL.AddResponses(Guid.NewGuid(), Responses(Guid.NewGuid().ToString()), app, true, "admin");
             }
@@ -149,11 +146,11 @@ namespace SPM.Tests
             string date = Regex.Match(site.Html, mapped + "</span>\\s*Completed Date:\\s*<input[^>]*name=\"([^\"]*)\"").Groups[1].Value;
 
             site.PostBack(null, date, "12/31/1752", site.Name("btnSubmit"), "Save");
-            Assert.Contains("Invalid Input: Completed Date", Alert(site));
+            Assert.Contains("Invalid Input: Completed Date", site.Alert());
             Assert.Contains("color:Red'>" + mapped + "<", site.Html);
 
             site.PostBack(null, date, "05/01/2024", site.Name("btnSubmit"), "Save");
-            Assert.Equal("The dates were successfully saved into the system.", Alert(site));
+            Assert.Equal("The dates were successfully saved into the system.", site.Alert());
             Assert.Contains("color:Green'>" + mapped + "<", site.Html);
             DataRow task = EVMETIAAssessmentBL.dsLoadAssessmentDataSet("SPM_spGetAppTasksByAppID", app).Tables[0].Select("TaskName = '" + mapped + "'")[0];
             Assert.Equal(new DateTime(2024, 5, 1), (DateTime)task["CompletedDate"]);
@@ -165,7 +162,7 @@ namespace SPM.Tests
         [Fact]
         public void OnlyTheApplicationsContactsPassTheContactCheck()
         {
-            int app = ApplicationTests.NewApplication(Unique("App"));
+            int app = ApplicationTests.NewApplication(SiteClient.Unique("App"));
             Assert.NotEqual(0, EVMETIAAssessmentBL.RestictUpdatesToContacts(app, "contact1"));
             Assert.NotEqual(0, EVMETIAAssessmentBL.RestictUpdatesToContacts(app, "admin"));
             Assert.Equal(0, EVMETIAAssessmentBL.RestictUpdatesToContacts(app, UsersTests.NewUser(false, true)));

@@ -61,6 +61,18 @@ namespace SPM.Tests
             return Send(request);
         }
 
+        /// <summary>A name no other test run has used.</summary>
+        public static string Unique(string prefix)
+        {
+            return prefix + " " + Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
+
+        /// <summary>The text of the page's first alert (CommonProcess.CreateMessageAlert), or "".</summary>
+        public string Alert()
+        {
+            return Regex.Match(Html, "alert\\(\"(.*?)\"\\)").Groups[1].Value;
+        }
+
         /// <summary>The name of the control whose id ends with the given server ID.</summary>
         public string Name(string id)
         {
