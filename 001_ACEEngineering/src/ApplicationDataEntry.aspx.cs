@@ -19,7 +19,7 @@ using System.Web.SessionState;
 
 
 
-public partial class ApplicationDataEntry : System.Web.UI.Page, IRequiresSessionState
+public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandling.BasePage, IRequiresSessionState
 {
     protected void Page_Load(object sender, EventArgs e)
     {

@@ -15,7 +15,7 @@ using System.Configuration.Provider;
 using System.Text;
 using Microsoft.Security.Application;
 
-public partial class ApplicationDataEntryView : System.Web.UI.Page
+public partial class ApplicationDataEntryView : Microsoft.ACEEngineering.ErrorHandling.BasePage
 {
     /// <summary>
     /// No admin check here: any active user can view. A numeric ID in the query string opens the

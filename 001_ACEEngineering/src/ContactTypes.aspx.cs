@@ -14,7 +14,7 @@ using System.DirectoryServices;
 using Microsoft.ACEEngineering.Utility;
 using Microsoft.Security.Application;
 
-public partial class Admin_ContactTypes : System.Web.UI.Page
+public partial class Admin_ContactTypes : Microsoft.ACEEngineering.ErrorHandling.BasePage
 {
     /// <summary>
     /// Runs on every request: re-checks the session user, then sends anyone who is not an

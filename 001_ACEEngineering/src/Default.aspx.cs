@@ -21,7 +21,7 @@ using Microsoft.ACEEngineering.Utility;
 using Microsoft.Security.Application;
 
 
-public partial class Risk_Default : System.Web.UI.Page
+public partial class Risk_Default : BasePage
 {
     public class clsResponse
     {

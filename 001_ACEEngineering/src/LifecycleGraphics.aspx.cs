@@ -9,7 +9,7 @@ using System.Drawing;
 using System.Drawing.Text;
 using System.Drawing.Imaging;
 
-public partial class Controls_temp_LifecycleGraphics : System.Web.UI.Page
+public partial class Controls_temp_LifecycleGraphics : Microsoft.ACEEngineering.ErrorHandling.BasePage
 {
     protected void Page_Load(object sender, EventArgs e)
     {

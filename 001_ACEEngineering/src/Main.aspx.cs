@@ -9,7 +9,7 @@ using System.Web.UI.HtmlControls;
 using Microsoft.AceEngineering.SPM.SPMBusinessLayer;
 using Microsoft.AceEngineering.SPM.SPMCustomDataEntity;
 
-public partial class Main : System.Web.UI.Page
+public partial class Main : Microsoft.ACEEngineering.ErrorHandling.BasePage
 {
     protected void Page_Load(object sender, EventArgs e)
     {

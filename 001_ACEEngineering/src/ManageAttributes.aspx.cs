@@ -11,7 +11,7 @@ using Microsoft.AceEngineering.SPM.SPMBusinessLayer;
 
 
 
-public partial class Admin_ManageAttributes : System.Web.UI.Page
+public partial class Admin_ManageAttributes : Microsoft.ACEEngineering.ErrorHandling.BasePage
 {
     /// <summary>
     /// Same session rebuild and admin check as the other admin pages; non-admins are redirected to

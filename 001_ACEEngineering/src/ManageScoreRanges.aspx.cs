@@ -12,7 +12,7 @@ using Microsoft.ACEEngineering.Utility;
 using Microsoft.AceEngineering.SPM.SPMBusinessLayer;
 using Microsoft.AceEngineering.SPM.SPMCustomDataEntity;
 
-public partial class Admin_ManageScoreRanges : System.Web.UI.Page
+public partial class Admin_ManageScoreRanges : Microsoft.ACEEngineering.ErrorHandling.BasePage
 {
     protected void Page_Load(object sender, EventArgs e)
     {

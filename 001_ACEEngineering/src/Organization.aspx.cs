@@ -14,7 +14,7 @@ using System.Collections.Generic;
 using Microsoft.ACEEngineering.Utility;
 using Microsoft.Security.Application;
 
-public partial class Admin_Organization : System.Web.UI.Page
+public partial class Admin_Organization : Microsoft.ACEEngineering.ErrorHandling.BasePage
 {
     /// <summary>
     /// Runs the same session and admin checks as the other admin pages, then builds the tree on the

@@ -18,7 +18,7 @@ using Microsoft.ACEEngineering.Utility;
 using Microsoft.AceEngineering.SPM.SPMCustomDataEntity;
 using Microsoft.AceEngineering.SPM.SPMBusinessLayer;
 
-public partial class Admin_Risk_Questions : Page
+public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandling.BasePage
 {
   #region Variables
 

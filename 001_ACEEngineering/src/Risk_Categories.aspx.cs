@@ -15,7 +15,7 @@ using System.Text;
 /// Admin page for risk-assessment categories. Non-admins are redirected home, and the publish
 /// button is enabled only when the assessment is unpublished and every category has questions.
 /// </summary>
-public class Admin_Risk_Categories : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState
+public class Admin_Risk_Categories : Microsoft.ACEEngineering.ErrorHandling.BasePage, System.Web.SessionState.IRequiresSessionState
 {
     protected TextBox txtCatName;
     protected Button btnSave;

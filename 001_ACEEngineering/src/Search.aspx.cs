@@ -10,7 +10,7 @@ using System.Web.UI.WebControls.WebParts;
 using Microsoft.AceEngineering.SPM.SPMCustomDataEntity;
 using Microsoft.AceEngineering.SPM.SPMBusinessLayer;
 
-public partial class Search_Search : Page
+public partial class Search_Search : Microsoft.ACEEngineering.ErrorHandling.BasePage
 {
     /// <summary>
     /// Runs on every request, postbacks included. The session user is rechecked when missing or

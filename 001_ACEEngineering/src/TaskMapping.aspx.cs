@@ -11,7 +11,7 @@ using Microsoft.AceEngineering.SPM.SPMBusinessLayer;
 using Microsoft.ACEEngineering.Utility;
 using Microsoft.AceEngineering.SPM.SPMCustomDataEntity;
 
-public partial class Admin_Workflow_TaskMapping : System.Web.UI.Page
+public partial class Admin_Workflow_TaskMapping : Microsoft.ACEEngineering.ErrorHandling.BasePage
 {
     
     protected  void Page_Load(object sender, EventArgs e)

@@ -22,7 +22,7 @@ using Microsoft.AceEngineering.SPM.SPMBusinessLayer;
 /// Task-tracking page. Users find an application by ID or name, view its lifecycle tasks, and save
 /// completion dates, subject to the contact restriction setting.
 /// </summary>
-public class Workflow_Tasks : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState
+public class Workflow_Tasks : Microsoft.ACEEngineering.ErrorHandling.BasePage, System.Web.SessionState.IRequiresSessionState
 {
     protected RadioButtonList rdsearchType;
     protected TextBox txtSearch;

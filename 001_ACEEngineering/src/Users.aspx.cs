@@ -15,7 +15,7 @@ using Microsoft.ACEEngineering.Utility;
 using System.Collections.Generic;
 using System.Text;
 
-public partial class Admin_Users_Users : System.Web.UI.Page
+public partial class Admin_Users_Users : Microsoft.ACEEngineering.ErrorHandling.BasePage
 {
     #region PageEvents
     /// <summary>

@@ -18,7 +18,7 @@ using Microsoft.AceEngineering.SPM.SPMBusinessLayer;
 using Microsoft.AceEngineering.SPM.SPMCustomDataEntity;
 using Microsoft.ACEEngineering.Utility;
 
-public partial class Admin_Workflow_Workflow : System.Web.UI.Page
+public partial class Admin_Workflow_Workflow : Microsoft.ACEEngineering.ErrorHandling.BasePage
 {
     #region ClassLevel Declared Variables
     /// <summary>

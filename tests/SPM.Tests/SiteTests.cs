@@ -2,7 +2,7 @@ using Xunit;
 
 namespace SPM.Tests
 {
-    // Signing in, the master page and the home page, over HTTP.
+    // Signing in, the master page, the home page and refused input, over HTTP.
     public class SiteTests
     {
         [Fact]
@@ -39,6 +39,14 @@ namespace SPM.Tests
             site.PostBack(site.Target("lbnHome"));
             Assert.EndsWith("/Home.aspx", site.Url);
             Assert.Contains("Welcome to SPM", site.Html);
+        }
+
+        [Fact]
+        public void MarkupInAFieldLandsOnMaliciousInput()
+        {
+            SiteClient site = new SiteClient("admin").Get("/Admin/ContactTypes.aspx");
+            site.PostBack(null, site.Name("txtContactType"), "<script>", site.Name("btnSave"), "Save");
+            Assert.EndsWith("/Errors/MaliciousInput.htm", site.Url);
         }
     }
 }
