@@ -296,8 +296,7 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
               dvAns.RowFilter = "QuestionID='" + txtQuestID.Text.ToUpper() + "'";
 
               // When a question has no answers, one blank answer with weight 0 and order 1 is
-              // bound. dvAns is replaced by that one-row view, so the filter on later questions
-              // runs against it instead of the loaded answers.
+              // bound to its repeater; dvAns keeps the loaded answers for the later questions.
               if (dvAns.Count == 0)
               {
                   dtAns = dtLoadDataTable("Answers");         // Create a blank Datatable.
@@ -308,11 +307,10 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
                   rowAnswers["AnswerWt"] = 0;
                   rowAnswers["AnswerOrder"] = 1;
                   dtAns.Rows.InsertAt(rowAnswers, 0);
-                  dvAns = dtAns.DefaultView;
               }
 
               Repeater rptAnswers = (Repeater)itemQ.FindControl("rptAnswers");
-              rptAnswers.DataSource = dvAns;
+              rptAnswers.DataSource = dvAns.Count == 0 ? dtAns.DefaultView : dvAns;
               rptAnswers.DataBind();
           }
       }

@@ -85,6 +85,24 @@ namespace SPM.Tests
         }
 
         [Fact]
+        public void AQuestionWithoutAnswersLeavesTheAnswersOfTheNext()
+        {
+            SiteClient site = new SiteClient("admin");
+            string id = AddCategory(site, NewName());
+            try
+            {
+                site.Get("/Admin/Risk/Questions.aspx?ID=" + id);
+                site.PostBack(null, site.Name(Q + "ctl01$txtQuestionTxt"), "Unanswered?", site.Name(Q + "ctl02$btnAddQuest"), "Add Question");
+                site.PostBack(null, site.Name(Q + "ctl02$txtQuestionTxt"), "Answered?",
+                    site.Name(Q + "ctl02$rptAnswers$ctl00$txtAnswerText"), "Maybe",
+                    site.Name(Q + "ctl02$rptAnswers$ctl00$txtAnswerWt"), "2", site.Name(Submit), "Submit");
+                site.Get("/Admin/Risk/Questions.aspx?ID=" + id);
+                Assert.Matches("value=\"Maybe\"[^>]*txtAnswerText\"[^>]*/>\\s*<input[^>]*value=\"2\"[^>]*txtAnswerWt", site.Html);
+            }
+            finally { CategoryBL.DeleteCategory(id); }
+        }
+
+        [Fact]
         public void CategoryWithoutQuestionsBlocksPublishAndIsRenamedAndDeleted()
         {
             SiteClient site = new SiteClient("admin");
