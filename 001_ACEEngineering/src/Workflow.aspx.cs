@@ -229,6 +229,13 @@ public partial class Admin_Workflow_Workflow : Microsoft.ACEEngineering.ErrorHan
                 XmlTextReader xmlread = new XmlTextReader(xmlStreamTS);
                 DS.ReadXml(xmlread);
             }
+            // A table written with no rows reads back as no table at all; the stored procedure's
+            // columns, without its rows, stand in for it.
+            if (DS.Tables.Count == 0)
+            {
+                new SqlDataAdapter(strStoredProc, strConn).Fill(DS);
+                DS.Clear();
+            }
         }
 
         return DS;

@@ -76,6 +76,24 @@ namespace SPM.Tests
         }
 
         [Fact]
+        public void SaveALifeCycleWithoutTaskThenAddItsTask()
+        {
+            string id = Guid.NewGuid().ToString("N").Substring(0, 8), plan = "Plan " + id, scope = "Scope " + id;
+            SiteClient site = new SiteClient("admin").Get(WorkflowPage);
+            // Every other lifecycle and task is cleared: no task anywhere in the workflow.
+            List<string> form = Regex.Matches(site.Html, "name=\"([^\"]*\\$(?:txtLifeCycleName|txtTSName))\"").Cast<Match>()
+                .SelectMany(m => new[] { m.Groups[1].Value, "" }).ToList();
+            form.AddRange(new[] { LastField(site, "txtLifeCycleName"), plan, site.Name("txtWkfwName"), "WF " + id, site.Name("btnSave"), "Save" });
+            site.PostBack(null, form.ToArray());
+            string planRow = FieldWithValue(site, plan).Replace("txtLifeCycleName", "");
+            site.PostBack(null, planRow + "rptTaskItems$ctl00$txtTSName", scope, site.Name("btnSubmit"), "Submit");
+            Assert.EndsWith("/Home.aspx", site.Url);
+
+            string lifeCycle = ScoreRangeTaskBL.dsLoadDataSet("SPM_spGetLifeCycles").Tables[0].Select("LifeCycleName = '" + plan + "'")[0]["LifeCycleID"].ToString();
+            Assert.Equal(lifeCycle, ScoreRangeTaskBL.dsLoadDataSet("SPM_spGetTasks").Tables[0].Select("TaskName = '" + scope + "'")[0]["LifeCycleID"].ToString());
+        }
+
+        [Fact]
         public void SaveWithoutWorkflowNameAlerts()
         {
             SiteClient site = new SiteClient("admin").Get(WorkflowPage);
