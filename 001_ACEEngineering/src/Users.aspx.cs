@@ -513,10 +513,9 @@ protected void Page_Load(object sender, System.EventArgs e)
             // DataKeys and Rows.
             int row = Convert.ToInt32(e.CommandArgument);
             string userAlias = this.gridUserSearchEdit.DataKeys[row].Value.ToString().Trim(); 
-            // Cells 1 and 2 are expected to hold the name and the email; cell text may still be
-            // HTML-encoded.
-            string userName = this.gridUserSearchEdit.Rows[row].Cells[1].Text.Trim(); 
-            string userEmail = this.gridUserSearchEdit.Rows[row].Cells[2].Text.Trim(); 
+            // Cells 1 and 2 are expected to hold the name and the email, HTML-encoded by the grid.
+            string userName = Server.HtmlDecode(this.gridUserSearchEdit.Rows[row].Cells[1].Text).Trim(); 
+            string userEmail = Server.HtmlDecode(this.gridUserSearchEdit.Rows[row].Cells[2].Text).Trim(); 
             txtUserAlias.Text = userAlias;
             txtUserEmail.Text = userEmail;
             txtUserName.Text = userName;

@@ -84,6 +84,21 @@ namespace SPM.Tests
         }
 
         [Fact]
+        public void DirectoryNameWithApostropheIsStoredAsItIs()
+        {
+            string alias = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            LdapAdd("dn: cn=" + alias + ",dc=localhost\nobjectClass: user\ncn: " + alias + "\nsn: O'Brien\ndisplayName: Sean O'Brien\nsAMAccountName: "
+                + alias + "\nmail: " + alias + "@localhost\n");
+            SiteClient site = new SiteClient("admin").Get(Page);
+            site.PostBack(null, site.Name("txtUserAlias"), alias, site.Name("btnFindUser"), "Find in Directory");
+            site.PostBack(site.Target("gridUserSearchEdit"), "__EVENTARGUMENT", "select$0");
+            Assert.Equal("Sean O'Brien", Field(site, "txtUserName"));
+            site.PostBack(null, site.Name("chkActive"), "on", site.Name("btnSubmit"), "Submit");
+            Assert.Contains("User added successfully.", site.Html);
+            Assert.Equal("Sean O'Brien", Microsoft.AceEngineering.SPM.SPMBusinessLayer.UsersBL.GetUserByUserAlias(alias).UserName);
+        }
+
+        [Fact]
         public void FindWithoutAliasShowsThePagesMessage()
         {
             SiteClient site = new SiteClient("admin").Get(Page);
