@@ -920,7 +920,8 @@ $$;
 
 -- Adds an application with its attributes and contacts and returns its new ID (the return
 -- value). ApplicationsDL.InsertApplication names the organization by orgid, EnterApplication
--- by organizationname. The same name and version (any case) raises APMError003.
+-- by organizationname. The same name and version (any case) raises APMError003. The
+-- description is trimmed too: Mono renders the page's text area with two tabs before its text.
 CREATE OR REPLACE FUNCTION "SPM_spInsertApplicationData"(applicationname varchar, version varchar,
                                                           description varchar, startdate timestamp,
                                                           completiondate timestamp, active boolean,
@@ -941,7 +942,7 @@ BEGIN
 
     INSERT INTO "Applications" ("ApplicationName", "Version", "Description", "StartDate",
                                 "CompletionDate", "OrgID", "Active", "CreatedBy")
-    VALUES (btrim(applicationname), btrim(coalesce(version, '')), description, startdate,
+    VALUES (btrim(applicationname), btrim(coalesce(version, '')), btrim(description, E' \t\r\n'), startdate,
             completiondate, v_org, coalesce(active, true), coalesce(createdby, ''))
     RETURNING "ApplicationID" INTO v_id;
 
@@ -972,7 +973,7 @@ BEGIN
 
     UPDATE "Applications" a
     SET "ApplicationName" = btrim(applicationname), "Version" = btrim(coalesce(version, '')),
-        "Description" = description, "StartDate" = startdate, "CompletionDate" = completiondate,
+        "Description" = btrim(description, E' \t\r\n'), "StartDate" = startdate, "CompletionDate" = completiondate,
         "ActualCompletedDate" = actualcompleteddate, "OrgID" = orgid,
         "Active" = coalesce(active, true), "ModifiedBy" = modifiedby, "ModifiedDate" = localtimestamp
     WHERE a."ApplicationID" = applicationid;

@@ -128,6 +128,8 @@ namespace SPM.Tests
             Assert.Matches("lblVActualCompletedDate\">0?7/0?1/2024<", site.Html);
             Assert.DoesNotContain("contact1", site.Html);
             Assert.Matches("lblVAppOwner\">admin<", site.Html);
+            // The description box went back as Mono renders it, with two tabs before the text.
+            Assert.Equal("Test application", ApplicationsBL.GetApplicationDataByID(id).Description);
         }
 
         [Fact]
