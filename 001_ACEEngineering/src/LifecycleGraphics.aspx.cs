@@ -15,9 +15,6 @@ public partial class Controls_temp_LifecycleGraphics : Microsoft.ACEEngineering.
     {
         string lifecycle = Request.QueryString["LC"].ToString();
         string status = Request.QueryString["Status"].ToString();
-        // The caption is HTML-encoded before it is drawn, so entities show as literal text in the
-        // image.
-        lifecycle = Server.HtmlEncode(lifecycle);
 
         // Only the statuses green and red are rendered, and they also choose the base image file;
         // any other value writes no image.
