@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -20,6 +22,8 @@ namespace SPM.Tests
         public string Html { get; private set; }
         public string Url { get; private set; }
         public HttpStatusCode Status { get; private set; }
+        /// <summary>When set, requests go straight to fastcgi-mono-server4 as from this address (not local).</summary>
+        public string RemoteAddress { get; set; }
 
         public SiteClient(string alias)
         {
@@ -124,6 +128,7 @@ namespace SPM.Tests
 
         private SiteClient Send(HttpRequestMessage request)
         {
+            if (RemoteAddress != null) return SendFastCgi(request);
             HttpResponseMessage response = http.SendAsync(request).Result;
             // Redirects are followed here, as a browser does, so the credentials go along.
             for (int hops = 0; (int)response.StatusCode >= 301 && (int)response.StatusCode <= 303 && hops < 10; hops++)
@@ -132,6 +137,76 @@ namespace SPM.Tests
             Url = response.RequestMessage.RequestUri.ToString();
             Html = response.Content.ReadAsStringAsync().Result;
             return this;
+        }
+
+        /// <summary>
+        /// Sends the request to fastcgi-mono-server4 (127.0.0.1:9000) in FastCGI records, with the
+        /// parameters nginx passes and REMOTE_ADDR set to RemoteAddress; keeps the answer's body.
+        /// </summary>
+        private SiteClient SendFastCgi(HttpRequestMessage request)
+        {
+            byte[] body = request.Content == null ? new byte[0] : request.Content.ReadAsByteArrayAsync().Result;
+            Uri uri = request.RequestUri;
+            MemoryStream pairs = new MemoryStream(), records = new MemoryStream();
+            foreach (string[] p in new[] {
+                new[] { "REQUEST_METHOD", request.Method.Method }, new[] { "SCRIPT_NAME", uri.AbsolutePath }, new[] { "PATH_INFO", "" },
+                new[] { "SCRIPT_FILENAME", Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + "/../../../../../001_ACEEngineering" + uri.AbsolutePath.Substring(4)) },
+                new[] { "REQUEST_URI", uri.PathAndQuery }, new[] { "QUERY_STRING", uri.Query.TrimStart('?') },
+                new[] { "SERVER_PROTOCOL", "HTTP/1.1" }, new[] { "SERVER_NAME", "127.0.0.1" }, new[] { "SERVER_ADDR", "127.0.0.1" }, new[] { "SERVER_PORT", "8080" },
+                new[] { "REMOTE_ADDR", RemoteAddress }, new[] { "REMOTE_PORT", "40000" }, new[] { "HTTP_HOST", uri.Authority },
+                new[] { "CONTENT_TYPE", "application/x-www-form-urlencoded" }, new[] { "CONTENT_LENGTH", body.Length.ToString() },
+                new[] { "HTTP_AUTHORIZATION", http.DefaultRequestHeaders.Authorization.ToString() } })
+            {
+                byte[] name = Encoding.UTF8.GetBytes(p[0]), value = Encoding.UTF8.GetBytes(p[1]);
+                foreach (byte[] b in new[] { name, value }) // each length in one byte, or in four with the high bit set
+                {
+                    byte[] length = b.Length < 128 ? new[] { (byte)b.Length } : new[] { (byte)(b.Length >> 24 | 128), (byte)(b.Length >> 16), (byte)(b.Length >> 8), (byte)b.Length };
+                    pairs.Write(length, 0, length.Length);
+                }
+                pairs.Write(name, 0, name.Length);
+                pairs.Write(value, 0, value.Length);
+            }
+            Record(records, 1, new byte[] { 0, 1, 0, 0, 0, 0, 0, 0 }); // BEGIN_REQUEST, role responder
+            Record(records, 4, pairs.ToArray()); // PARAMS, then the empty record that ends them
+            Record(records, 4, new byte[0]);
+            Record(records, 5, body); // STDIN, likewise
+            Record(records, 5, new byte[0]);
+            MemoryStream stdout = new MemoryStream();
+            using (TcpClient tcp = new TcpClient("127.0.0.1", 9000))
+            {
+                NetworkStream stream = tcp.GetStream();
+                records.WriteTo(stream);
+                for (byte[] head = Read(stream, 8); head[1] != 3; head = Read(stream, 8)) // until END_REQUEST
+                {
+                    byte[] content = Read(stream, (head[4] << 8 | head[5]) + head[6]);
+                    if (head[1] == 6) stdout.Write(content, 0, content.Length - head[6]); // STDOUT
+                }
+            }
+            string answer = Encoding.UTF8.GetString(stdout.ToArray());
+            Match status = Regex.Match(answer, "^Status: (\\d+)", RegexOptions.Multiline);
+            Status = status.Success ? (HttpStatusCode)int.Parse(status.Groups[1].Value) : HttpStatusCode.OK;
+            Url = uri.ToString();
+            Html = answer.Substring(answer.IndexOf("\r\n\r\n") + 4);
+            return this;
+        }
+
+        /// <summary>Writes one record of the given type; its content stays under 64 KB.</summary>
+        private static void Record(Stream records, byte type, byte[] content)
+        {
+            records.Write(new byte[] { 1, type, 0, 1, (byte)(content.Length >> 8), (byte)content.Length, 0, 0 }, 0, 8);
+            records.Write(content, 0, content.Length);
+        }
+
+        private static byte[] Read(Stream stream, int count)
+        {
+            byte[] buffer = new byte[count];
+            for (int read = 0; read < count; )
+            {
+                int n = stream.Read(buffer, read, count - read);
+                if (n == 0) throw new EndOfStreamException();
+                read += n;
+            }
+            return buffer;
         }
     }
 }

@@ -48,5 +48,15 @@ namespace SPM.Tests
             site.PostBack(null, site.Name("txtContactType"), "<script>", site.Name("btnSave"), "Save");
             Assert.EndsWith("/Errors/MaliciousInput.htm", site.Url);
         }
+
+        [Fact]
+        public void FailedRemoteRequestShowsTheGenericErrorPage()
+        {
+            SiteClient site = new SiteClient("admin").Get("/Workflow/Tasks.aspx");
+            site.RemoteAddress = "203.0.113.7";
+            // PostgreSQL refuses the NUL in the name: the page transfers to the generic error page.
+            site.PostBack(null, site.Name("txtSearch"), "x\0y", site.Name("btnSearch"), "Search");
+            Assert.Contains("Something went wrong while handling your request", site.Html);
+        }
     }
 }
