@@ -1778,9 +1778,8 @@ $$;
    <SPMTasks><Tasks> TaskID LifeCycleID TaskName Description CreatedDate CreatedBy Active
  Ids are new upper-case GUIDs; dates are "2010-05-03" or "2010-05-03T00:00:00+01:00" (the
  offset is dropped). The new workflow becomes the only active one; the old rows stay.
- A task whose lifecycle is not in the document (the page still sends the tasks of a lifecycle
- whose name was cleared) is left out with it. No workflow (the page sends empty documents when
- its validation failed) or a name too long: APMError005; a description over 1000: APMError012.
+ A task whose lifecycle is not in the document is left out with it. No workflow or a name too
+ long: APMError005; a description over 1000: APMError012.
 */
 CREATE OR REPLACE FUNCTION "SPM_spUploadWorkFlowLifeCycles"(xmlwfdocument xml, xmllcdocument xml,
                                                             xmltsdocument xml)

@@ -223,8 +223,8 @@ public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandli
                 {
                     Session["appUpd"] = "true";
                     int id = int.Parse(Request.QueryString["id"]);
-                    // Mended: the redirect no longer ends the request with a ThreadAbortException,
-                    // which the catch below took for a failure and sent to the error page.
+                    // The redirect does not end the request, so no ThreadAbortException reaches
+                    // the catch block below.
                     Response.Redirect("~/Application/ApplicationDataEntryView.aspx?ID=" + id, false);
                 }
             }
@@ -523,8 +523,8 @@ public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandli
                 string newAppId = ApplicationsBL.InsertApplication(app, attributeID, contactXML);
                 Session["finishAdd"] = "true";
 
-                // Mended: the redirect no longer ends the request with a ThreadAbortException,
-                // which the catch below took for a failure and sent to the error page.
+                // The redirect does not end the request, so no ThreadAbortException reaches the
+                // catch block below.
                 Response.Redirect("~/Application/ApplicationDataEntry.aspx", false);
             }
             catch (Exception ex)

@@ -200,10 +200,9 @@ public partial class Admin_Organization : Microsoft.ACEEngineering.ErrorHandling
                 bool isValidID = int.TryParse(txtOrgID.Text.ToString(), out oID);
                 OrganizationBL.UpdateOrgByOrgID(oID, txtOrgName.Text, int.Parse(ddlOrgParent.SelectedValue), Session["loginname"].ToString());
 
-                // The redirect reloads the page so the tree rebuilds with the change.
-                // Response.Redirect ends the request with ThreadAbortException, which this catch
-                // block also receives.
-                Response.Redirect("~/Admin/Organization.aspx");
+                // The redirect reloads the page so the tree rebuilds with the change. It does not
+                // end the request, so no ThreadAbortException reaches the catch block.
+                Response.Redirect("~/Admin/Organization.aspx", false);
                 
             }
             catch(Exception ex)

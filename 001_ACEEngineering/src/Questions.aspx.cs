@@ -345,8 +345,8 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
   #region Handle Clicks
 
     /// <summary>
-    /// Saves without redirecting and with validation, then sends the questionnaire only when every
-    /// question has at least one answer row.
+    /// Saves without redirecting and with validation, then sends the questionnaire only when it is
+    /// valid and every question has at least one answer.
     /// </summary>
     void rptCategory_ItemCommand(object source, RepeaterCommandEventArgs e)
   {
@@ -360,7 +360,7 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
         CommonProcess.CreateMessageAlert(ref objPage, strMessageText, "errorkey");
       }
 
-      else
+      else if (Page.IsValid)
       {
           rptCategory_Submit();
       }
@@ -599,9 +599,10 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
                     }
                     intAnsRow++;
                   }
-                  // An answer repeater with no items flags the page as invalid for Submit. Once
-                  // set, the flag is never cleared during this request.
-                  if (intRow == 1) intAnsValid = 1;
+                  // A question with text but no answer stored (only the blank answer row, or none)
+                  // flags the page as invalid for Submit. Once set, the flag is never cleared during
+                  // this request.
+                  if (intCountAns == 1 && strQuestionTxt.Length >= 1) intAnsValid = 1;
                   // Gives the order for a new answer, one past the number of answer items on the
                   // last question processed. For example, 3 items gives order 4.
                   intOldOrder = intAnsRow + 1;

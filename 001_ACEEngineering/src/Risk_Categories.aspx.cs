@@ -205,10 +205,12 @@ public class Admin_Risk_Categories : Microsoft.ACEEngineering.ErrorHandling.Base
 
     protected void gridCategory_RowUpdated(object sender, GridViewUpdatedEventArgs e)
     {
-        // Any update failure is reported as a duplicate name, and the row stays in edit mode so
-        // the user can correct it.
+        // A duplicate name (APMError020) is reported, and the row stays in edit mode so the user
+        // can correct it; any other update failure goes on to the error page.
         if (e.Exception != null)
         {
+            if (!e.Exception.GetBaseException().Message.StartsWith("APMError020"))
+                return;
             System.Web.UI.Page page = this.Page;
             Microsoft.ACEEngineering.Utility.CommonProcess.CreateMessageAlert(ref page, "Duplicate Category was entered.", "errorkey");
             e.ExceptionHandled = true;

@@ -183,8 +183,8 @@ public partial class Controls_SPMSearch : System.Web.UI.UserControl
     protected void obdsASearch_Selected(object sender, ObjectDataSourceStatusEventArgs e)
     {
         // Only the Int32 return, which is the record count, updates the caption; row-data returns
-        // are ignored.
-        if(e.ReturnValue.GetType().ToString() == "System.Int32")
+        // and the null of a failed select are ignored.
+        if(e.ReturnValue is Int32)
         {
             int records = (int)e.ReturnValue;
             gridAppList.Caption = "Advanced Search Results - " + records + " record(s) found";

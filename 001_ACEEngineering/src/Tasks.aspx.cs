@@ -601,8 +601,17 @@ public class Workflow_Tasks : Microsoft.ACEEngineering.ErrorHandling.BasePage, S
             CommonProcess.CreateMessageAlert(ref page1, "The dates were successfully saved into the system.", "errorkey");
 
         }
-        catch
+        catch (Exception ex)
         {
+            // The failure is shown (local or APMError) or logged, as in the other handlers; other
+            // errors on a non-local request go to the generic error page.
+            System.Web.UI.Page errorPage = this.Page;
+            CommonProcess.APMErrorHandling(ex, Request.IsLocal, errorPage, Session, Request);
+            if (!Request.IsLocal && !ex.Message.StartsWith("APMError"))
+            {
+                Server.ClearError();
+                Server.Transfer(Request.ApplicationPath + "/Errors/GenericErrorPage.htm");
+            }
             StringBuilder strMessage = new StringBuilder("Please correct the following:\\n");
 
             foreach (IValidator validator in Validators)

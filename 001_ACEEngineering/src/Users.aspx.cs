@@ -288,10 +288,9 @@ protected void Page_Load(object sender, System.EventArgs e)
             catch (Exception error)
             {
                 // Only errors whose message begins with "APMError" are handled here; all others
-                // are rethrown. A message shorter than 8 characters makes Substring throw instead.
-                string errmsg = error.Message.ToString().Substring(0, 8);
-                if (errmsg != "APMError")
-                    throw error;
+                // are rethrown as they are.
+                if (!error.Message.ToString().StartsWith("APMError"))
+                    throw;
                 CommonProcess.APMErrorHandling(error, Request.IsLocal, Page, Session, Request);
                 if (ViewState[VIEW].ToString() == EDIT)
                 {
@@ -405,6 +404,7 @@ protected void Page_Load(object sender, System.EventArgs e)
         DirectoryEntry theDirectory = null;
         DirectorySearcher dirSearch = null;
         List<UserADData> objUsers = null;
+        SearchResultCollection dirSearchResults = null;
         try
         {
 
@@ -436,7 +436,7 @@ protected void Page_Load(object sender, System.EventArgs e)
             // pageSizeforAD caps how many directory entries are returned; it must be an integer
             // string.
             dirSearch.SizeLimit = int.Parse(ConfigurationManager.AppSettings["pageSizeforAD"].Trim().ToString());
-            SearchResultCollection dirSearchResults = dirSearch.FindAll();
+            dirSearchResults = dirSearch.FindAll();
             int counter = dirSearchResults.Count; 
             UserADData objUserData = null;
             if (null != dirSearchResults)
@@ -475,6 +475,8 @@ protected void Page_Load(object sender, System.EventArgs e)
                 theDirectory.Dispose();
             if (dirSearch != null)
                 dirSearch.Dispose();
+            if (dirSearchResults != null)
+                dirSearchResults.Dispose();
         }
         
 

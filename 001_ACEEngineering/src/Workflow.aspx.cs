@@ -200,11 +200,13 @@ public partial class Admin_Workflow_Workflow : Microsoft.ACEEngineering.ErrorHan
         // instead.
         if (intMemLoaded == 0)
         {
-            SqlConnection myConnection = new SqlConnection(strConn);
-            myConnection.Open();
-            SqlDataAdapter myCommand = new SqlDataAdapter(strStoredProc, myConnection);
-            myCommand.Fill(DS);
-            myConnection.Close();
+            using (SqlConnection myConnection = new SqlConnection(strConn))
+            {
+                myConnection.Open();
+                SqlDataAdapter myCommand = new SqlDataAdapter(strStoredProc, myConnection);
+                myCommand.Fill(DS);
+                myConnection.Close();
+            }
         }
         else
         {
@@ -462,12 +464,12 @@ public partial class Admin_Workflow_Workflow : Microsoft.ACEEngineering.ErrorHan
                         String strTSDesc = txtTSDesc.Text;
 
 
-                        if (!String.IsNullOrEmpty(strTSName))
+                        // Tasks of a lifecycle skipped for having no name are left out with it.
+                        if (!String.IsNullOrEmpty(strTSName) && !String.IsNullOrEmpty(strLCName))
                         {
                             drTasks[intIncTS] = dtTasks.NewRow();
                             drTasks[intIncTS]["TaskID"] = strTSID;
-                            // Each task links to the new GUID of its lifecycle, even when that
-                            // lifecycle was skipped for having no name.
+                            // Each task links to the new GUID of its lifecycle.
                             drTasks[intIncTS]["LifeCycleID"] = strLCID;
                             drTasks[intIncTS]["Active"] = intStatus;
                             drTasks[intIncTS]["TaskName"] = strTSName;
@@ -504,9 +506,10 @@ public partial class Admin_Workflow_Workflow : Microsoft.ACEEngineering.ErrorHan
     #region Submit
     protected void WorkFlow_Submit(object sender, EventArgs e)
     {
-        // If validation fails, Save only shows an alert and writes nothing, and the upload below
-        // still runs with the streams as they are.
+        // If validation fails, Save only shows an alert and writes nothing; nothing is uploaded.
         WorkFlow_Save(sender, e);
+        if (!Page.IsValid)
+            return;
 
         SqlConnection objConn = new SqlConnection(strConn);
         objConn.Open();
@@ -545,6 +548,9 @@ public partial class Admin_Workflow_Workflow : Microsoft.ACEEngineering.ErrorHan
             spmSubmit.ExecuteNonQuery();
             spmSubmit.Dispose();
 
+            // Only a successful upload goes on to the home page; the redirect does not end the
+            // request, so no ThreadAbortException reaches the catch block.
+            Response.Redirect(Request.ApplicationPath + "/Home.aspx", false);
         }
         catch (Exception myex)
         {
@@ -563,9 +569,6 @@ public partial class Admin_Workflow_Workflow : Microsoft.ACEEngineering.ErrorHan
         finally
         {
             objConn.Close();            
-            // Runs whether the upload succeeded or failed, so every submit ends with a redirect to
-            // the home page.
-            Response.Redirect(Request.ApplicationPath + "/Home.aspx");
         }
     }
     #endregion

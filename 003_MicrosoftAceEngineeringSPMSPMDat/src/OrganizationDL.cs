@@ -82,15 +82,15 @@ namespace Microsoft.AceEngineering.SPM.SPMDataLayer
                 sqlParameters[0].Value = orgID;
 
                 dr = SqlHelper.ExecuteReader(connectionString, CommandType.StoredProcedure, "SPM_spGetOrgByOrgID", sqlParameters);
-                // Read is not checked. When no organization matches, the field reads below throw
-                // instead of returning an empty object.
-                dr.Read();
-
-                oCatCDEList.OrgID = int.Parse(dr["OrgID"].ToString());
-                oCatCDEList.OrgName = dr["OrgName"].ToString();
-                // ChildCount is filled from the OrgUseage column, so it holds whatever that column
-                // reports.
-                oCatCDEList.ChildCount = int.Parse(dr["OrgUseage"].ToString());
+                // When no organization matches, the empty object is returned.
+                if (dr.Read())
+                {
+                    oCatCDEList.OrgID = int.Parse(dr["OrgID"].ToString());
+                    oCatCDEList.OrgName = dr["OrgName"].ToString();
+                    // ChildCount is filled from the OrgUseage column, so it holds whatever that
+                    // column reports.
+                    oCatCDEList.ChildCount = int.Parse(dr["OrgUseage"].ToString());
+                }
             }
             finally
             {

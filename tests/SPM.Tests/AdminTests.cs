@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Text.RegularExpressions;
 using Microsoft.AceEngineering.SPM.SPMBusinessLayer;
 using Microsoft.AceEngineering.SPM.SPMCustomDataEntity;
@@ -163,7 +164,13 @@ namespace SPM.Tests
             Assert.Contains("btnDelete", site.Html);
             Assert.Matches("<option selected=\"selected\" value=\"\\d+\">" + top + "</option>", site.Html);
 
+            // Saved from another machine, the rename redirects back to the page.
+            site.RemoteAddress = "203.0.113.7";
             site.PostBack(null, site.Name("txtOrgName"), renamed, site.Name("btnSubmit"), "Save");
+            Assert.Equal(HttpStatusCode.Found, site.Status);
+            Assert.DoesNotContain("Something went wrong", site.Html);
+            site.RemoteAddress = null;
+            site.Get("/Admin/Organization.aspx");
             Assert.Equal("", Node(site, child));
             Assert.StartsWith(parentPath + "_", Node(site, renamed).Substring(4));
 
@@ -182,6 +189,8 @@ namespace SPM.Tests
             site.PostBack(Tree, "__EVENTARGUMENT", Node(site, top));
             site.PostBack(null, site.Name("btnDelete"), "Delete");
             Assert.Equal("", Node(site, top));
+            // No organization has that id: an empty one comes back.
+            Assert.Equal("", OrganizationBL.GetOrgByOrgID(-1).OrgName);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Data;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -192,6 +193,8 @@ namespace SPM.Tests
                 Assert.Equal("image/jpeg", response.Content.Headers.ContentType.MediaType);
                 Assert.True(image.Length > 100 && image[0] == 0xFF && image[1] == 0xD8, status);
             }
+            // A page error is not swallowed into an empty page: without a status the page fails.
+            Assert.Equal(HttpStatusCode.InternalServerError, http.GetAsync(SiteClient.Root + "/Controls/temp/LifecycleGraphics.aspx?LC=Design").Result.StatusCode);
         }
     }
 }

@@ -95,9 +95,11 @@ namespace SPM.Tests
                 site.PostBack(null, site.Name(Q + "ctl01$txtQuestionTxt"), "Unanswered?", site.Name(Q + "ctl02$btnAddQuest"), "Add Question");
                 site.PostBack(null, site.Name(Q + "ctl02$txtQuestionTxt"), "Answered?",
                     site.Name(Q + "ctl02$rptAnswers$ctl00$txtAnswerText"), "Maybe",
-                    site.Name(Q + "ctl02$rptAnswers$ctl00$txtAnswerWt"), "2", site.Name(Submit), "Submit");
-                site.Get("/Admin/Risk/Questions.aspx?ID=" + id);
+                    site.Name(Q + "ctl02$rptAnswers$ctl00$txtAnswerWt"), "2", site.Name("btnSaveQuest"), "Save");
                 Assert.Matches("value=\"Maybe\"[^>]*txtAnswerText\"[^>]*/>\\s*<input[^>]*value=\"2\"[^>]*txtAnswerWt", site.Html);
+                // Its blank answer row is no answer: Submit is refused.
+                site.PostBack(null, site.Name(Submit), "Submit");
+                Assert.Equal("All questions must have at least one answer.", site.Alert());
             }
             finally { CategoryBL.DeleteCategory(id); }
         }

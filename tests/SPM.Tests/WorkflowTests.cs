@@ -94,12 +94,20 @@ namespace SPM.Tests
         }
 
         [Fact]
-        public void SaveWithoutWorkflowNameAlerts()
+        public void SaveOrSubmitWithoutWorkflowNameOrWithTooLongADescriptionAlerts()
         {
             SiteClient site = new SiteClient("admin").Get(WorkflowPage);
             site.PostBack(null, site.Name("txtWkfwName"), "", site.Name("btnSave"), "Save");
             Assert.Contains("Please correct the following:", site.Html);
             Assert.Contains("Workflow Name is required.", site.Html);
+
+            // Submit stays on the page with the alert, and so does a submit the procedure refuses.
+            site.PostBack(null, site.Name("txtWkfwName"), "", site.Name("btnSubmit"), "Submit");
+            Assert.EndsWith(WorkflowPage, site.Url);
+            Assert.Contains("Workflow Name is required.", site.Alert());
+            site.PostBack(null, site.Name("txtWkfwName"), SiteClient.Unique("WF"), site.Name("txtWorkFlowDesc"), new string('d', 1001), site.Name("btnSubmit"), "Submit");
+            Assert.EndsWith(WorkflowPage, site.Url);
+            Assert.Equal("Invalid Input: Description field exceeds maximum length of 1000 characters.", site.Alert());
         }
 
         static string WebUtilityDecode(string s) { return System.Net.WebUtility.HtmlDecode(s); }

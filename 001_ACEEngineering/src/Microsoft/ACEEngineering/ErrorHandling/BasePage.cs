@@ -15,11 +15,15 @@ namespace Microsoft.ACEEngineering.ErrorHandling
         void BasePage_Error(object sender, EventArgs e)
         {
             Exception objErr = Server.GetLastError();
-            Server.ClearError();
 
+            // Only request validation's error is cleared and redirected; any other goes on to the
+            // customErrors page.
             string strMessage = objErr.Message.ToString();
-            if (strMessage.Substring(0, 12) == "A potentiall")
+            if (strMessage.StartsWith("A potentiall"))
+            {
+                Server.ClearError();
                 Response.Redirect(Request.ApplicationPath + "/Errors/MaliciousInput.htm");
+            }
         }
     }
 }

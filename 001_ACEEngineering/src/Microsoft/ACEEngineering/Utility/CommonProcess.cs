@@ -179,9 +179,8 @@ namespace Microsoft.ACEEngineering.Utility
         public static void CreateConfirmationAlert(ref Page pge, string message, string key)
         {
             string sb = ToJavaScriptLiteral(message);
-            // The confirm result is returned from the script block itself, so its effect depends
-            // on where the page places startup scripts.
-            string measage = "<script language=\"JavaScript\">return confirm(" + sb + ")</script>";
+            // A script block cannot return a value, so the confirm is shown on its own.
+            string measage = "<script language=\"JavaScript\">confirm(" + sb + ")</script>";
             //Check if the script is already registered
             if (!pge.IsStartupScriptRegistered(key))
                 //Register the script
