@@ -12,8 +12,7 @@ namespace Microsoft.InformationSecurity.GALDEVAN.SecurityPortal.Business.Widget
         {
             // Let's load the Host Control. We're currently looking for it 
             // in a fixed location.
-            UserControl container = host.LoadControl(@"Widgets\MasterControls\WidgetHost.ascx") as UserControl;
-            return container;
+            return host.LoadControl(@"Widgets\MasterControls\WidgetHost.ascx") as UserControl;
         }
 
         public static UserControl CreateWidget(TemplateControl host, int nControlId, string relativePath)

@@ -8,7 +8,7 @@ namespace Microsoft.InformationSecurity.GALDEVAN.SecurityPortal.Business.Entitie
     /// </summary>
     public class Widget
     {
-        private Int32 nControlID;
+        private Int32 _WidgetId;
         private String _Name;
         private String _Url;
         private String _Description;
@@ -26,8 +26,8 @@ namespace Microsoft.InformationSecurity.GALDEVAN.SecurityPortal.Business.Entitie
 
         public Int32 WidgetId
         {
-            set { nControlID = value; }
-            get { return nControlID; }
+            set { _WidgetId = value; }
+            get { return _WidgetId; }
         }
 
         public String Name

@@ -26,13 +26,13 @@ namespace Microsoft.InformationSecurity.GALDEVAN.SecurityPortal.Business.Entitie
 
     public class WidgetInstance
     {
-        private Widget ctrlWidgetControl;
+        private Widget _Widget;
         private Int32 nCol;
         private Int32 nRow;
         private Int32 nRealInstanceID;
-        private Int32 nControlID;
+        private Int32 nWidgetID;
         private Int32 nUserId;
-        private Boolean nIsExpanded;
+        private Boolean bIsExpanded;
         private String strCaption;
         private String xmlStorage;
         private Int32 nVersion;
@@ -43,8 +43,8 @@ namespace Microsoft.InformationSecurity.GALDEVAN.SecurityPortal.Business.Entitie
         /// </summary>
         public WidgetInstance(Widget w)
         {
-            ctrlWidgetControl = w;
-            nControlID = w.WidgetId;
+            _Widget = w;
+            nWidgetID = w.WidgetId;
             strCaption = w.Name;
             xmlStorage = w.DefaultState;
             nVersion = w.VersionNo;
@@ -56,7 +56,7 @@ namespace Microsoft.InformationSecurity.GALDEVAN.SecurityPortal.Business.Entitie
         /// </summary>
         public WidgetInstance()
         {
-            ctrlWidgetControl = new Widget();
+            _Widget = new Widget();
         }
 
         public Int32 TableColPos
@@ -79,8 +79,8 @@ namespace Microsoft.InformationSecurity.GALDEVAN.SecurityPortal.Business.Entitie
 
         public Int32 WidgetId
         {
-            get { return nControlID; }
-            set { nControlID = value; }
+            get { return nWidgetID; }
+            set { nWidgetID = value; }
         }
 
         public Int32 UserId
@@ -91,8 +91,8 @@ namespace Microsoft.InformationSecurity.GALDEVAN.SecurityPortal.Business.Entitie
 
         public Boolean IsExpanded
         {
-            get { return nIsExpanded; }
-            set { nIsExpanded = value; }
+            get { return bIsExpanded; }
+            set { bIsExpanded = value; }
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace Microsoft.InformationSecurity.GALDEVAN.SecurityPortal.Business.Entitie
         {
             get
             {
-                if (nIsExpanded)
+                if (bIsExpanded)
                     return 1;
                 else
                     return 0;
@@ -117,9 +117,9 @@ namespace Microsoft.InformationSecurity.GALDEVAN.SecurityPortal.Business.Entitie
         public void SetExpanded(int Expanded)
         {
             if (Expanded == 1)
-                nIsExpanded = true;
+                bIsExpanded = true;
             else
-                nIsExpanded = false;
+                bIsExpanded = false;
         }
 
         public String Caption
@@ -149,8 +149,8 @@ namespace Microsoft.InformationSecurity.GALDEVAN.SecurityPortal.Business.Entitie
 
         public Widget Widget
         {
-            set { ctrlWidgetControl = value; }
-            get { return ctrlWidgetControl; }
+            set { _Widget = value; }
+            get { return _Widget; }
         }
     }
 }

@@ -183,18 +183,18 @@ namespace Microsoft.InformationSecurity.GALDEVAN.SecurityPortal.Data
                 {
                     while (reader.Read())
                     {
-                        Dictionary<string, string> myList = new Dictionary<string, string>();
+                        Dictionary<string, string> row = new Dictionary<string, string>();
                         // Add throws on a duplicate key, so two columns with the same name in one
                         // result set fail the whole call.
                         for (int i = 0; i <= reader.FieldCount - 1; i++)
                         {
                             string fieldName = string.Empty;
                             string fieldValue = string.Empty;
-                            fieldName = reader.GetName(i).ToString();
+                            fieldName = reader.GetName(i);
                             fieldValue = reader.GetValue(i).ToString();
-                            myList.Add(fieldName, fieldValue);
+                            row.Add(fieldName, fieldValue);
                         }
-                        retList.Add(myList);
+                        retList.Add(row);
                     }
                 }
                 return retList;
@@ -225,16 +225,16 @@ namespace Microsoft.InformationSecurity.GALDEVAN.SecurityPortal.Data
                 {
                     while (reader.Read())
                     {
-                        Dictionary<string, string> myList = new Dictionary<string, string>();
+                        Dictionary<string, string> row = new Dictionary<string, string>();
                         for (int i = 0; i <= reader.FieldCount - 1; i++)
                         {
                             string fieldName = string.Empty;
                             string fieldValue = string.Empty;
-                            fieldName = reader.GetName(i).ToString();
+                            fieldName = reader.GetName(i);
                             fieldValue = reader.GetValue(i).ToString();
-                            myList.Add(fieldName, fieldValue);
+                            row.Add(fieldName, fieldValue);
                         }
-                        retList.Add(myList);
+                        retList.Add(row);
                     }
                 }
                 return retList;
@@ -250,7 +250,7 @@ namespace Microsoft.InformationSecurity.GALDEVAN.SecurityPortal.Data
         /// Uses the same UpdateWidget procedure but passes only Expanded; the other columns are
         /// simply not sent.
         /// </summary>
-        public bool ModifyWidgetSize(string alias, int WidgetId,int val)
+        public bool ModifyWidgetSize(string alias, int WidgetId,int Expanded)
         {
             try
             {
@@ -259,9 +259,9 @@ namespace Microsoft.InformationSecurity.GALDEVAN.SecurityPortal.Data
                 DbCommand cmd = db.GetStoredProcCommand(spName);
                 db.AddInParameter(cmd, "UserAlias", DbType.String, alias);
                 db.AddInParameter(cmd, "WidgetId", DbType.Int32, WidgetId);
-                // DbType.Int16 narrows val when the command runs, so values outside -32768 to
+                // DbType.Int16 narrows Expanded when the command runs, so values outside -32768 to
                 // 32767 fail at execution.
-                db.AddInParameter(cmd, "Expanded", DbType.Int16, val);
+                db.AddInParameter(cmd, "Expanded", DbType.Int16, Expanded);
                 db.AddOutParameter(cmd, "RetVal", DbType.Boolean, 1);
                 
                 db.ExecuteNonQuery(cmd);
