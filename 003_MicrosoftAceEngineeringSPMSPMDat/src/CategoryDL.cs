@@ -65,21 +65,21 @@ namespace Microsoft.AceEngineering.SPM.SPMDataLayer
             return categories;
         }
 
-        public static void UpdateCategory(string questionID, string categoryName, string createdBy)
+        public static void UpdateCategory(string questionCategoryID, string categoryName, string createdBy)
         {
             string strConnection = ConfigurationManager.ConnectionStrings["SPMSQL"].ConnectionString;
             SqlParameter[] _params = new SqlParameter[] { new SqlParameter("@QuestionCategoryID", SqlDbType.VarChar, 200), new SqlParameter("@CategoryName", SqlDbType.VarChar, 50), new SqlParameter("@CreatedBy", SqlDbType.VarChar, 50) };
-            _params[0].Value = questionID;
+            _params[0].Value = questionCategoryID;
             _params[1].Value = categoryName;
             _params[2].Value = createdBy;
             SqlHelper.ExecuteNonQuery(strConnection, CommandType.StoredProcedure, "SPM_spUpdateCategories", _params);
         }
 
-        public static void DeleteCategory(string questionID)
+        public static void DeleteCategory(string questionCategoryID)
         {
             string strConnection = ConfigurationManager.ConnectionStrings["SPMSQL"].ConnectionString;
             SqlParameter[] _params = new SqlParameter[] { new SqlParameter("@QuestionCategoryID", SqlDbType.VarChar, 200) };
-            _params[0].Value = questionID;
+            _params[0].Value = questionCategoryID;
             SqlHelper.ExecuteNonQuery(strConnection, CommandType.StoredProcedure, "SPM_spDeleteCategories", _params);
         }
 

@@ -29,8 +29,8 @@ namespace Microsoft.AceEngineering.SPM.SPMDataLayer
             // The list stays null until the query runs. If the query throws, the exception
             // propagates and no value is returned.
             SqlDataReader dr = null;
-            List<OrganizationCDE> oCatCDEList = null;
-            OrganizationCDE oCatCDE = null;
+            List<OrganizationCDE> oOrgCDEList = null;
+            OrganizationCDE oOrgCDE = null;
             try
             {
                 String connectionString = ConfigurationManager.ConnectionStrings["SPMSQL"].ConnectionString;
@@ -41,17 +41,17 @@ namespace Microsoft.AceEngineering.SPM.SPMDataLayer
                 sqlParameters[0].Value = parentID;
 
                 dr = SqlHelper.ExecuteReader(connectionString, CommandType.StoredProcedure, "APM_spSelectChildOrganizations", sqlParameters);
-                oCatCDEList = new List<OrganizationCDE>();
+                oOrgCDEList = new List<OrganizationCDE>();
                 while (dr.Read())
                 {
-                    oCatCDE = new OrganizationCDE();
+                    oOrgCDE = new OrganizationCDE();
                     // The ordinal reads depend on column order: ID, name, child count. A NULL name
                     // or count throws.
-                    oCatCDE.OrgID = (int)dr.GetValue(0);
-                    oCatCDE.OrgName = dr.GetString(1);
-                    oCatCDE.ChildCount = (int)dr.GetValue(2);
-                    oCatCDEList.Add(oCatCDE);
-                    oCatCDE = null;
+                    oOrgCDE.OrgID = (int)dr.GetValue(0);
+                    oOrgCDE.OrgName = dr.GetString(1);
+                    oOrgCDE.ChildCount = (int)dr.GetValue(2);
+                    oOrgCDEList.Add(oOrgCDE);
+                    oOrgCDE = null;
                 }
             }
             finally
@@ -60,7 +60,7 @@ namespace Microsoft.AceEngineering.SPM.SPMDataLayer
                     dr.Close();
             }
 
-            return oCatCDEList;
+            return oOrgCDEList;
         }
 
         /// <summary>
@@ -70,7 +70,7 @@ namespace Microsoft.AceEngineering.SPM.SPMDataLayer
         public static OrganizationCDE GetOrgByOrgID(int orgID)
         {
             SqlDataReader dr = null;
-            OrganizationCDE oCatCDEList = new OrganizationCDE();
+            OrganizationCDE oOrgCDE = new OrganizationCDE();
             try
             {
                 String connectionString = ConfigurationManager.ConnectionStrings["SPMSQL"].ConnectionString;
@@ -85,11 +85,11 @@ namespace Microsoft.AceEngineering.SPM.SPMDataLayer
                 // When no organization matches, the empty object is returned.
                 if (dr.Read())
                 {
-                    oCatCDEList.OrgID = int.Parse(dr["OrgID"].ToString());
-                    oCatCDEList.OrgName = dr["OrgName"].ToString();
+                    oOrgCDE.OrgID = int.Parse(dr["OrgID"].ToString());
+                    oOrgCDE.OrgName = dr["OrgName"].ToString();
                     // ChildCount is filled from the OrgUseage column, so it holds whatever that
                     // column reports.
-                    oCatCDEList.ChildCount = int.Parse(dr["OrgUseage"].ToString());
+                    oOrgCDE.ChildCount = int.Parse(dr["OrgUseage"].ToString());
                 }
             }
             finally
@@ -98,7 +98,7 @@ namespace Microsoft.AceEngineering.SPM.SPMDataLayer
                     dr.Close();
             }
 
-            return oCatCDEList;
+            return oOrgCDE;
         }
 
         /// <summary>

@@ -26,8 +26,8 @@ namespace Microsoft.AceEngineering.SPM.SPMDataLayer
         public static List<ScoreRangeTaskCDE> GetScoreRangeTask(int id, string sortExpr, string dir, bool active)
         {
             SqlDataReader dr = null;
-            List<ScoreRangeTaskCDE> oScoreCDEList = new List<ScoreRangeTaskCDE>();
-            ScoreRangeTaskCDE oScoreCDE = null;
+            List<ScoreRangeTaskCDE> oScoreRangeTaskCDEList = new List<ScoreRangeTaskCDE>();
+            ScoreRangeTaskCDE oScoreRangeTaskCDE = null;
             try
             {
                 String connectionString = ConfigurationManager.ConnectionStrings["SPMSQL"].ConnectionString;
@@ -47,12 +47,12 @@ namespace Microsoft.AceEngineering.SPM.SPMDataLayer
                 dr = SqlHelper.ExecuteReader(connectionString, CommandType.StoredProcedure, "SPM_spGetScoreTaskMapping", sqlParameters);
                 while (dr.Read())
                 {
-                    oScoreCDE = new ScoreRangeTaskCDE();
-                    oScoreCDE.LifeCycleName = dr["LifeCycleName"].ToString();
-                    oScoreCDE.TaskID = dr["TaskID"].ToString();
-                    oScoreCDE.TaskName = dr["TaskName"].ToString();
-                    oScoreCDEList.Add(oScoreCDE);
-                    oScoreCDE = null;
+                    oScoreRangeTaskCDE = new ScoreRangeTaskCDE();
+                    oScoreRangeTaskCDE.LifeCycleName = dr["LifeCycleName"].ToString();
+                    oScoreRangeTaskCDE.TaskID = dr["TaskID"].ToString();
+                    oScoreRangeTaskCDE.TaskName = dr["TaskName"].ToString();
+                    oScoreRangeTaskCDEList.Add(oScoreRangeTaskCDE);
+                    oScoreRangeTaskCDE = null;
                 }
             }
             finally
@@ -60,7 +60,7 @@ namespace Microsoft.AceEngineering.SPM.SPMDataLayer
                 if (dr != null && !dr.IsClosed)
                     dr.Close();
             }
-            return oScoreCDEList;
+            return oScoreRangeTaskCDEList;
         }
 
         /// <summary>

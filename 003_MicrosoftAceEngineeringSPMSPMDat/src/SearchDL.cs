@@ -27,8 +27,8 @@ namespace Microsoft.AceEngineering.SPM.SPMDataLayer
         public static ArrayList GetAttributes()
         {
             // Each ListItem takes its Text from column 0 and its Value from column 1.
-            ArrayList attrbList = new ArrayList();
-            ListItem attribList = null;
+            ArrayList attributesList = new ArrayList();
+            ListItem attribute = null;
             SqlDataReader dr = null;
 
             try
@@ -38,12 +38,12 @@ namespace Microsoft.AceEngineering.SPM.SPMDataLayer
 
                 while (dr.Read())
                 {
-                    attribList = new ListItem();
-                    attribList.Text = dr.GetString(0);
-                    attribList.Value = dr.GetValue(1).ToString();
+                    attribute = new ListItem();
+                    attribute.Text = dr.GetString(0);
+                    attribute.Value = dr.GetValue(1).ToString();
 
-                    attrbList.Add(attribList);
-                    attribList = null;
+                    attributesList.Add(attribute);
+                    attribute = null;
                 }
             }
             finally
@@ -52,7 +52,7 @@ namespace Microsoft.AceEngineering.SPM.SPMDataLayer
                     dr.Close();
             }
 
-            return attrbList;
+            return attributesList;
         }
 
         /// <summary>
@@ -176,8 +176,7 @@ namespace Microsoft.AceEngineering.SPM.SPMDataLayer
             else
                 sqlParameters[3].Value = null;
 
-            int rowCount = (int)SqlHelper.ExecuteScalar(connectionString, CommandType.StoredProcedure, "SPM_spSearchCount", sqlParameters);
-            return rowCount;
+            return (int)SqlHelper.ExecuteScalar(connectionString, CommandType.StoredProcedure, "SPM_spSearchCount", sqlParameters);
         }
 
         /// <summary>
@@ -203,9 +202,9 @@ namespace Microsoft.AceEngineering.SPM.SPMDataLayer
                 while (dr.Read())
                 {
                     assesmentTemp = new AssesmentCDE();
-                    // Column 0 must be a SQL int. A bigint column would fail the inner cast to int
+                    // Column 0 must be a SQL int. A bigint column would fail the cast to int
                     // before the widening to long.
-                    assesmentTemp.SortOrder = (long)(int)dr.GetValue(0);
+                    assesmentTemp.SortOrder = (int)dr.GetValue(0);
                     // A NULL answer becomes an empty string, so unanswered questions still appear
                     // in the report.
                     if (dr.GetValue(3).GetType().ToString() == "System.DBNull")

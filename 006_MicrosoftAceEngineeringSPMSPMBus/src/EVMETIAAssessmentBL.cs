@@ -17,10 +17,7 @@ namespace Microsoft.AceEngineering.SPM.SPMBusinessLayer
 
         public static ThresholdCDE GetQuestionMaxAnswerWt()
         {
-            // Holds the data layer's threshold result in a local only to return it; nothing is
-            // altered.
-            ThresholdCDE thresholdInfo = EVMETIAAssessmentDL.GetQuestionMaxAnswerWt();
-            return thresholdInfo;
+            return EVMETIAAssessmentDL.GetQuestionMaxAnswerWt();
         }
 
         public static DataSet dsLoadDataSet(string strStoredProc)
