@@ -18,7 +18,7 @@ namespace Microsoft.ACEEngineering.ErrorHandling
 
             // Only request validation's error is cleared and redirected; any other goes on to the
             // customErrors page.
-            string strMessage = objErr.Message.ToString();
+            string strMessage = objErr.Message;
             if (strMessage.StartsWith("A potentiall"))
             {
                 Server.ClearError();

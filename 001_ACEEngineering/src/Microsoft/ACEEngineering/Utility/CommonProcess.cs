@@ -163,12 +163,12 @@ namespace Microsoft.ACEEngineering.Utility
         /// </summary>
         public static void CreateMessageAlert(ref Page pge, string message, string key)
         {
-            string sb = ToJavaScriptLiteral(message);
-            string measage = "<script language=\"JavaScript\">alert(" + sb + ")</script>";
+            string literal = ToJavaScriptLiteral(message);
+            string script = "<script language=\"JavaScript\">alert(" + literal + ")</script>";
             //Check if the script is registered
             if (!pge.IsStartupScriptRegistered(key))
                 //Register the script
-                pge.RegisterStartupScript(key, measage);
+                pge.RegisterStartupScript(key, script);
         }
 
         /// <summary>
@@ -178,13 +178,13 @@ namespace Microsoft.ACEEngineering.Utility
         /// <param name="message">Message should be displayed </param>
         public static void CreateConfirmationAlert(ref Page pge, string message, string key)
         {
-            string sb = ToJavaScriptLiteral(message);
+            string literal = ToJavaScriptLiteral(message);
             // A script block cannot return a value, so the confirm is shown on its own.
-            string measage = "<script language=\"JavaScript\">confirm(" + sb + ")</script>";
+            string script = "<script language=\"JavaScript\">confirm(" + literal + ")</script>";
             //Check if the script is already registered
             if (!pge.IsStartupScriptRegistered(key))
                 //Register the script
-                pge.RegisterStartupScript(key, measage);
+                pge.RegisterStartupScript(key, script);
         }
 
         /// <summary>
@@ -227,16 +227,16 @@ namespace Microsoft.ACEEngineering.Utility
         {
             // Takes the first 8 characters as the prefix; shorter messages are compared whole, so
             // Substring never runs past the end.
-            string ss = ex.Message.Length >= 8 ? ex.Message.ToString().Substring(0, 8) : ex.Message.ToString();
+            string prefix = ex.Message.Length >= 8 ? ex.Message.Substring(0, 8) : ex.Message;
             // Local errors and messages that start with APMError are shown to the user as an
             // alert; everything else is logged instead and shows nothing.
-            if ((blLocal == true) || (ss == "APMError"))
+            if ((blLocal == true) || (prefix == "APMError"))
             {
                 string errorMsg;
 
                 // Mono's SqlException repeats the server's message on a second line, so the code is
                 // read from the first line.
-                switch (ex.Message.ToString().Split('\n')[0])
+                switch (ex.Message.Split('\n')[0])
                 {
                     case "APMError001":
                         errorMsg = "Organization already exists at the selected level.";
@@ -324,7 +324,7 @@ namespace Microsoft.ACEEngineering.Utility
 
                     // An unknown code, or a local error, shows its raw message text.
                     default:
-                        errorMsg = ex.Message.ToString();
+                        errorMsg = ex.Message;
                         break;
                 }
                 // The same fixed key is always used, so only the first error alert in a request is

@@ -28,7 +28,7 @@ namespace Microsoft.ACEEngineering.SPM.ErrorHandling
         {
             using (EventLog myLog = new EventLog())
             {
-                String strSource = ConfigurationManager.AppSettings["EventLogName"].ToString().Trim();
+                String strSource = ConfigurationManager.AppSettings["EventLogName"].Trim();
                 try
                 {
                     if (!EventLog.SourceExists(strSource))
