@@ -61,10 +61,10 @@ public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandli
         }
 
 
-        int result = 0;
-        // If ID is missing or not an integer, flag is false and result is 0. The add and edit
+        int id = 0;
+        // If ID is missing or not an integer, idIsValid is false and id is 0. The add and edit
         // branches then skip loading existing data.
-        bool flag = int.TryParse(Request.QueryString["ID"], out result);
+        bool idIsValid = int.TryParse(Request.QueryString["ID"], out id);
         string action = Request.QueryString["action"];
 
         // The dropdowns and list box are filled only on the first request, and their items are
@@ -83,16 +83,16 @@ public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandli
                 SetAddApplicationActive();
                 // Add with an ID copies an existing application: its data is loaded into the form
                 // with isCopy true, so the owner becomes the current user.
-                if (flag)
+                if (idIsValid)
                 {
-                    txtApplicationID.Text = result.ToString();
-                    FillAppInfo(result, true);
+                    txtApplicationID.Text = id.ToString();
+                    FillAppInfo(id, true);
                 }
             }
             else if (action == "edit")
             {
                 SetEdit();
-                if (flag) FillEditData(result);
+                if (idIsValid) FillEditData(id);
                 else SetEditApplicationActive();
             }
             else
@@ -111,9 +111,9 @@ public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandli
     {
         domainAndAlias = domainAndAlias.ToLower();
         char[] backslash = { '\\' };
-        string[] alias1 = new string[2];
-        alias1 = domainAndAlias.Split(backslash);
-        return alias1[1];
+        string[] parts = new string[2];
+        parts = domainAndAlias.Split(backslash);
+        return parts[1];
     }
 
     private void ValidateUser()
@@ -230,7 +230,7 @@ public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandli
             }
             catch (Exception ex)
             {
-                string errorCode = ex.Message.ToString().Substring(0,8);
+                string errorCode = ex.Message.Substring(0,8);
                 workpage = this.Page;
                 CommonProcess.APMErrorHandling(ex, Request.IsLocal, workpage, Session, Request);
                 // Codes starting with "APMError" are handled by APMErrorHandling on the page.
@@ -327,7 +327,7 @@ public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandli
         }
         catch (Exception ex)
         {
-            string errorCode = ex.Message.ToString().Substring(0, 8);
+            string errorCode = ex.Message.Substring(0, 8);
             Page workpage = this.Page;
             CommonProcess.APMErrorHandling(ex, Request.IsLocal, workpage, Session, Request);
             if (!Request.IsLocal && errorCode != "APMError")
@@ -349,7 +349,7 @@ public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandli
             // Search type 1 searches by numeric ID. A non-numeric entry raises APMError021, which
             // is reported like the other APMError codes. Any other type searches by name with ID
             // 0.
-            int selectValue = int.Parse(rdsearchType.SelectedValue.ToString());
+            int selectValue = int.Parse(rdsearchType.SelectedValue);
             if (selectValue == 1)
             {
                 try
@@ -363,7 +363,7 @@ public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandli
                 }
                 catch (Exception ex)
                 {
-                    string errorCode = ex.Message.ToString().Substring(0, 8);
+                    string errorCode = ex.Message.Substring(0, 8);
                     Page workpage = this.Page;
                     CommonProcess.APMErrorHandling(ex, Request.IsLocal, workpage, Session, Request);
                     if (!Request.IsLocal && errorCode != "APMError")
@@ -429,24 +429,24 @@ public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandli
 
         // The XML root element is named after the DataSet ("ContactList") and each row after the
         // table ("Contacts"). IgnoreSchema writes data only, without an inline schema.
-        DataSet xml = new DataSet("ContactList");
-        xml.Tables.Add(dtContactTypes());
+        DataSet contactSet = new DataSet("ContactList");
+        contactSet.Tables.Add(dtContacts());
         MemoryStream xmlStream = new MemoryStream();
-        xml.WriteXml(xmlStream, XmlWriteMode.IgnoreSchema);
+        contactSet.WriteXml(xmlStream, XmlWriteMode.IgnoreSchema);
         // Rewind the stream to the start, or ReadToEnd would return an empty string.
         xmlStream.Position = 0;
-        StreamReader xmlString = new StreamReader(xmlStream);
+        StreamReader xmlReader = new StreamReader(xmlStream);
 
         //test for datetime for sqlserver
         string tempXml;
-        tempXml = xmlString.ReadToEnd().ToString();
+        tempXml = xmlReader.ReadToEnd();
         tempXml = tempXml.Replace("T00:00:00-0[0-9]:00", "");
         
-        xmlString.Dispose();
+        xmlReader.Dispose();
         return tempXml;
     }
 
-    private DataTable dtContactTypes()
+    private DataTable dtContacts()
     {
         DataTable dt = new DataTable("Contacts");
 
@@ -529,7 +529,7 @@ public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandli
             }
             catch (Exception ex)
             {
-                string errorCode = ex.Message.ToString().Substring(0, 8);
+                string errorCode = ex.Message.Substring(0, 8);
                 workpage = this.Page;
                 CommonProcess.APMErrorHandling(ex, Request.IsLocal, workpage, Session, Request);
                 // Unlike the other handlers, this one goes to the generic error page for
@@ -758,7 +758,7 @@ public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandli
 
                 if (!string.IsNullOrEmpty(application.ActualCompletedDate))
                 {
-                    txtActualCompletedDate.Text = System.DateTime.Parse(application.ActualCompletedDate.ToString()).ToShortDateString();
+                    txtActualCompletedDate.Text = System.DateTime.Parse(application.ActualCompletedDate).ToShortDateString();
                 }
                 lblAppOwnerText.Text = AntiXss.HtmlEncode(application.ContactAlias);
             }
@@ -808,7 +808,7 @@ public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandli
             }
             else
             {
-                string errorCode = ex.Message.ToString().Substring(0, 8);
+                string errorCode = ex.Message.Substring(0, 8);
                 Page workpage = this.Page;
                 CommonProcess.APMErrorHandling(ex, Request.IsLocal, workpage, Session, Request);
                 if (!Request.IsLocal && errorCode != "APMError")
@@ -913,39 +913,39 @@ public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandli
                  gridApplicationContact.Rows[gridApplicationContact.EditIndex].
                  FindControl("txtEditEmail");
 
-        int c = 0;
+        int index = 0;
 
         // Absolute list position of the edited row, found the same way as in delete: RowIndex +
-        // PageIndex * PageSize. Equality with c below lets the row match itself without counting
-        // as a duplicate.
-        int j = e.RowIndex + (gridApplicationContact.PageIndex * gridApplicationContact.PageSize);
+        // PageIndex * PageSize. Equality with index below lets the row match itself without
+        // counting as a duplicate.
+        int editedIndex = e.RowIndex + (gridApplicationContact.PageIndex * gridApplicationContact.PageSize);
         foreach (ApplicationContactCDE a in cList)
         {
             // A contact is a duplicate only when both Alias and ContactTypeID match, so the same
             // alias may appear under different contact types. The comparison is case-sensitive
             // string equality.
-            if (txtContactAlias.Text == a.Alias && ddlContactType.SelectedItem.Value == a.ContactTypeID && j != c)
+            if (txtContactAlias.Text == a.Alias && ddlContactType.SelectedItem.Value == a.ContactTypeID && editedIndex != index)
             {
                 Page workpage = this.Page;
                 CommonProcess.CreateMessageAlert(ref workpage, "An Application Contact with the same Alias and Contact Type already exists.", "errorkey");
                 return;
             }
-            c++;
+            index++;
         }
 
 
-            ApplicationContactCDE obj = new ApplicationContactCDE();
-            obj.Alias = txtContactAlias.Text;
-            obj.Name = txtContactName.Text;
-            obj.Email = txtContactEmail.Text;
-            obj.Active = true;
-            obj.ContactTypeID = ddlContactType.SelectedItem.Value;
-            obj.ContactTypeName = ddlContactType.SelectedItem.Text;
+            ApplicationContactCDE contact = new ApplicationContactCDE();
+            contact.Alias = txtContactAlias.Text;
+            contact.Name = txtContactName.Text;
+            contact.Email = txtContactEmail.Text;
+            contact.Active = true;
+            contact.ContactTypeID = ddlContactType.SelectedItem.Value;
+            contact.ContactTypeName = ddlContactType.SelectedItem.Text;
 
             // Remove then Insert at the same index replaces the entry in place, so the order of
             // the other contacts and their paging positions stay the same.
-            cList.RemoveAt(j);
-            cList.Insert(j, obj);
+            cList.RemoveAt(editedIndex);
+            cList.Insert(editedIndex, contact);
 
             pnlContactError.Visible = false;
             gridApplicationContact.EditIndex = -1;
@@ -996,19 +996,19 @@ public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandli
         if (this.Page.IsValid)
         {
 
-            ApplicationContactCDE obj = new ApplicationContactCDE();
-            obj.Alias = txtInsertAlias.Text;
-            obj.ContactTypeID = ddlInsertContactType.SelectedValue;
-            obj.Name = txtInsertName.Text;
-            obj.Email = txtInsertEmail.Text;
-            obj.ContactTypeName = ddlInsertContactType.Items[ddlInsertContactType.SelectedIndex].Text;
-            obj.Active = true;
+            ApplicationContactCDE contact = new ApplicationContactCDE();
+            contact.Alias = txtInsertAlias.Text;
+            contact.ContactTypeID = ddlInsertContactType.SelectedValue;
+            contact.Name = txtInsertName.Text;
+            contact.Email = txtInsertEmail.Text;
+            contact.ContactTypeName = ddlInsertContactType.Items[ddlInsertContactType.SelectedIndex].Text;
+            contact.Active = true;
 
             List<ApplicationContactCDE> cList = (List<ApplicationContactCDE>)ViewState["contactlist"];
 
             foreach (ApplicationContactCDE a in cList)
             {
-                if (obj.Alias == a.Alias && obj.ContactTypeID == a.ContactTypeID)
+                if (contact.Alias == a.Alias && contact.ContactTypeID == a.ContactTypeID)
                 {
                     Page workpage = this.Page;
                     CommonProcess.CreateMessageAlert(ref workpage, "An Application Contact with the same alias already exists.", "errorkey");
@@ -1017,7 +1017,7 @@ public partial class ApplicationDataEntry : Microsoft.ACEEngineering.ErrorHandli
             }
 
 
-            cList.Add(obj);
+            cList.Add(contact);
             ViewState["contactlist"] = cList;
             gridApplicationContact.DataSource = cList;
             gridApplicationContact.DataBind();

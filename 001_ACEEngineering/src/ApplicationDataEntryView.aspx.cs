@@ -151,10 +151,10 @@ public partial class ApplicationDataEntryView : Microsoft.ACEEngineering.ErrorHa
         }
         catch (Exception ex)
         {
-            string t = ex.Message.ToString().Substring(0, 8);
+            string errorCode = ex.Message.Substring(0, 8);
             Page p = this.Page;
             CommonProcess.APMErrorHandling(ex, Request.IsLocal, p, Session, Request);
-            if (!Request.IsLocal && t != "APMError")
+            if (!Request.IsLocal && errorCode != "APMError")
             {
                 Server.ClearError();
                 Server.Transfer(Request.ApplicationPath + "/Errors/GenericErrorPage.htm");
@@ -172,9 +172,9 @@ public partial class ApplicationDataEntryView : Microsoft.ACEEngineering.ErrorHa
     {
         if (Page.IsValid)
         {
-            int searchCase = int.Parse(rdsearchType.SelectedValue.ToString());
-            int result;
-            bool resultIsValid = int.TryParse(txtSearch.Text, out result);
+            int searchCase = int.Parse(rdsearchType.SelectedValue);
+            int appId;
+            bool appIdIsValid = int.TryParse(txtSearch.Text, out appId);
             switch (searchCase)
             {
                 //Case Application ID
@@ -184,18 +184,18 @@ public partial class ApplicationDataEntryView : Microsoft.ACEEngineering.ErrorHa
 
                         // In ID mode, non-numeric text raises APMError021, which goes through the
                         // shared handler.
-                        if (resultIsValid)
-                            Search(txtSearch.Text, result);
+                        if (appIdIsValid)
+                            Search(txtSearch.Text, appId);
                         else
                             throw new Exception("APMError021");
 
                     }
                     catch (Exception ex)
                     {
-                        string t = ex.Message.ToString().Substring(0, 8);
+                        string errorCode = ex.Message.Substring(0, 8);
                         Page p = this.Page;
                         CommonProcess.APMErrorHandling(ex, Request.IsLocal, p, Session, Request);
-                        if (!Request.IsLocal && t != "APMError")
+                        if (!Request.IsLocal && errorCode != "APMError")
                         {
                             Server.ClearError();
                             Server.Transfer(Request.ApplicationPath + "/Errors/GenericErrorPage.htm");
@@ -278,7 +278,7 @@ public partial class ApplicationDataEntryView : Microsoft.ACEEngineering.ErrorHa
             // The actual completion date is optional, and an empty value leaves the label
             // unchanged.
             if (!string.IsNullOrEmpty(app.ActualCompletedDate))
-                lblVActualCompletedDate.Text = DateTime.Parse(app.ActualCompletedDate.ToString()).ToShortDateString();
+                lblVActualCompletedDate.Text = DateTime.Parse(app.ActualCompletedDate).ToShortDateString();
             // Both grids are bound only after lblVAppID is set, because their Selecting events
             // read it.
             gvProperty.DataBind();

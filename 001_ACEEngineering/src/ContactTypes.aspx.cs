@@ -85,7 +85,6 @@ public partial class Admin_ContactTypes : Microsoft.ACEEngineering.ErrorHandling
         {
             try
             {
-                string param = txtContactType.Text;
                 ContactTypesBL.InsertContactType(txtContactType.Text, Session["loginname"].ToString());
                 // Clearing the box after the insert stops a repost of the same name. Both grids
                 // are rebound so the new type shows at once.
@@ -97,12 +96,12 @@ public partial class Admin_ContactTypes : Microsoft.ACEEngineering.ErrorHandling
             {
                 // Substring(0, 8) throws when the message is shorter than eight characters. That
                 // exception is thrown inside the catch and is not handled here.
-                string t = ex.Message.ToString().Substring(0, 8);
+                string messagePrefix = ex.Message.Substring(0, 8);
                 Page p = this.Page;
                 CommonProcess.APMErrorHandling(ex, Request.IsLocal, p, Session, Request);
                 // Messages starting with "APMError" are left to APMErrorHandling. Other errors on
                 // non-local requests go to the generic error page.
-                if (!Request.IsLocal && t != "APMError")
+                if (!Request.IsLocal && messagePrefix != "APMError")
                 {
                     Server.ClearError();
                     Server.Transfer(Request.ApplicationPath + "/Errors/GenericErrorPage.htm");

@@ -33,10 +33,10 @@ public partial class Risk_Default : BasePage
 
     protected void MaxThreshold()
     {
-        ThresholdCDE row = EVMETIAAssessmentBL.GetQuestionMaxAnswerWt();
-        if (row != null)
+        ThresholdCDE threshold = EVMETIAAssessmentBL.GetQuestionMaxAnswerWt();
+        if (threshold != null)
         {
-            if (row.MaxTotal > row.MaxThreshold)
+            if (threshold.MaxTotal > threshold.MaxThreshold)
             {
                 btnSubmit.Visible = false;
                 btnSave.Visible = false;
@@ -100,20 +100,20 @@ public partial class Risk_Default : BasePage
                 ValidateUser();
         }
 
-        int acntAction = 0;
-        int appIntval = 0;
-        bool actionVal = int.TryParse(Request.QueryString["ID"], out appIntval);
-        bool actnAct = int.TryParse(Request.QueryString["Action"], out acntAction);
+        int intAction = 0;
+        int intAppID = 0;
+        bool blHasAppID = int.TryParse(Request.QueryString["ID"], out intAppID);
+        bool blHasAction = int.TryParse(Request.QueryString["Action"], out intAction);
 
         if (!Page.IsPostBack)
         {
             
 
-            if (actnAct)
+            if (blHasAction)
             {
-                if (acntAction == 1)            // Preview as per Task Risk Impact Assesment
+                if (intAction == 1)            // Preview as per Task Risk Impact Assesment
                     lblStatus.Text = "Preview Published Task Risk Impact Assessment";
-                else if (acntAction == 2)
+                else if (intAction == 2)
                     lblStatus.Text = "Preview Staging Task Risk Impact Assessment";
                 else
                     Response.Redirect("~/Workflow/Default.aspx");
@@ -128,25 +128,25 @@ public partial class Risk_Default : BasePage
                 btnSave.Visible = false;
                 btnCancel.ToolTip = "Back to Risk Impact Assessment";
                 btnSubmit.Visible = false;
-                BindCatRepeaters(acntAction);
+                BindCatRepeaters(intAction);
             }
-            else if (actionVal)
+            else if (blHasAppID)
             {
 
                 try
                 {
-                    hfAppID.Value = appIntval.ToString();
-                    int getCount = EVMETIAAssessmentBL.GetValidateScoreExist(appIntval);
+                    hfAppID.Value = intAppID.ToString();
+                    int intScore = EVMETIAAssessmentBL.GetValidateScoreExist(intAppID);
                     pnlSearch.Visible = false;
                     pnlAppAssessment.Visible = true;
                     btnCancel.ToolTip = "Back to View Application Data";
 
-                    if (getCount == -1)
+                    if (intScore == -1)
                     {
                         btnSave.Visible = true;
                         btnSubmit.Visible = true;
                         lblStatus.Text = "In Progress";
-                        ValidateUserContact(appIntval, Session["loginname"].ToString());
+                        ValidateUserContact(intAppID, Session["loginname"].ToString());
 
                         pnlAssessmentNotCompleted.Visible = true;
                         pnlAssessmentCompleted.Visible = false;
@@ -161,9 +161,9 @@ public partial class Risk_Default : BasePage
                         pnlAssessmentCompleted.Visible = true;
                         pnlAssessmentNotCompleted.Visible = false;
 
-                        BindCatRepeaters1(appIntval);
+                        BindCatRepeaters1(intAppID);
                     }
-                    BindAppInfo(appIntval);
+                    BindAppInfo(intAppID);
 
 
                 }
@@ -213,22 +213,22 @@ public partial class Risk_Default : BasePage
     {
         if (Page.IsValid)
         {
-            int chkType = int.Parse(rdsearchType.SelectedValue.ToString());
-            int val;
-            bool parsedValue = int.TryParse(txtSearch.Text, out val);
-            if (chkType == 1)
+            int intSearchType = int.Parse(rdsearchType.SelectedValue);
+            int intID;
+            bool blInt = int.TryParse(txtSearch.Text, out intID);
+            if (intSearchType == 1)
             {
                 try
                 {
-                    if (parsedValue)
-                        Search(string.Empty, val);
+                    if (blInt)
+                        Search(string.Empty, intID);
                     else
                         throw new Exception("APMError021");
 
                 }
                 catch (Exception ex)
                 {
-                     String StrMsg = ex.Message.ToString().Substring(0, 8);
+                     String StrMsg = ex.Message.Substring(0, 8);
                      CommonProcess.APMErrorHandling(ex, Request.IsLocal, this.Page, Session, Request);
                             
                      if (!Request.IsLocal && StrMsg != "APMError")
@@ -245,9 +245,9 @@ public partial class Risk_Default : BasePage
         }
         else
         {
-            String slValdiation = "Please correct the following:\\n- Required Field: Application Name/ID";
+            String strMessage = "Please correct the following:\\n- Required Field: Application Name/ID";
             Page thisPage = this.Page;
-            CommonProcess.CreateMessageAlert(ref thisPage, slValdiation, "errorkey" );
+            CommonProcess.CreateMessageAlert(ref thisPage, strMessage, "errorkey" );
         }
         
     }
@@ -271,7 +271,7 @@ public partial class Risk_Default : BasePage
         catch (Exception ex)
         {
             
-            String StrMsg =  ex.Message.ToString().Substring(0,8);
+            String StrMsg =  ex.Message.Substring(0,8);
             CommonProcess.APMErrorHandling(ex, Request.IsLocal, this.Page, Session, Request);
             if (!Request.IsLocal && StrMsg != "APMError")
             {
@@ -301,17 +301,17 @@ public partial class Risk_Default : BasePage
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(assessmentData);
 
-                foreach (RepeaterItem crItem in rptCategory.Items)
+                foreach (RepeaterItem catItem in rptCategory.Items)
                 {
-                    Repeater qrItem = ((Repeater)crItem.FindControl("rptQuestions"));
-                    foreach (RepeaterItem arItem in qrItem.Items)
+                    Repeater rptQuestions = ((Repeater)catItem.FindControl("rptQuestions"));
+                    foreach (RepeaterItem questItem in rptQuestions.Items)
                     {
-                        DropDownList ddl = (DropDownList)arItem.FindControl("ddlAnswers");
+                        DropDownList ddl = (DropDownList)questItem.FindControl("ddlAnswers");
                         foreach (ListItem li in ddl.Items)
                         {
                             if (li.Value != string.Empty)
                             {
-                                Guid guid = new Guid(li.Value.ToString());
+                                Guid guid = new Guid(li.Value);
 
                                 XmlNode root = doc.DocumentElement;
                                 XmlNode targetNode = root.SelectSingleNode("//AppRisk/Responses/AnswerID[.  ='" + guid + "']");
@@ -342,32 +342,32 @@ protected void rptCategory1_ItemDataBound(object source, RepeaterItemEventArgs e
     {
 
         int intAppID = int.Parse(hfAppID.Value);
-        DataView dvCategory = EVMETIAAssessmentBL.dsLoadAssessmentDataSet("SPM_spGetAssesmentQuestions",intAppID).Tables[0].DefaultView;
+        DataView dvQuestions = EVMETIAAssessmentBL.dsLoadAssessmentDataSet("SPM_spGetAssesmentQuestions",intAppID).Tables[0].DefaultView;
         DataView dvAnswer = EVMETIAAssessmentBL.dsLoadAssessmentDataSet("SPM_spGetAssesmentQuestions",intAppID).Tables[0].DefaultView;
 
-        foreach (RepeaterItem crItem in rtpCategory1.Items)
+        foreach (RepeaterItem catItem in rtpCategory1.Items)
         {
-            Label catName1 = ((Label)crItem.FindControl("lblCatName"));
-            dvCategory.RowFilter = "Category='" + catName1.Text.ToUpper().Replace("'", "''") + "'";
+            Label lblCatName = ((Label)catItem.FindControl("lblCatName"));
+            dvQuestions.RowFilter = "Category='" + lblCatName.Text.ToUpper().Replace("'", "''") + "'";
 
-            Repeater qrItem = ((Repeater)crItem.FindControl("rptQuestions1"));
-            qrItem.DataSource = dvCategory;
-            qrItem.DataBind();
+            Repeater rptQuestions1 = ((Repeater)catItem.FindControl("rptQuestions1"));
+            rptQuestions1.DataSource = dvQuestions;
+            rptQuestions1.DataBind();
 
-            int Seq_Order = 1;
+            int intSeqOrder = 1;
 
-            foreach (RepeaterItem arItem in qrItem.Items)
+            foreach (RepeaterItem questItem in rptQuestions1.Items)
             {
-                Label quest_id1 = ((Label)arItem.FindControl("lblSeqOrder1"));
-                quest_id1.Text = Seq_Order.ToString();
+                Label lblSeqOrder1 = ((Label)questItem.FindControl("lblSeqOrder1"));
+                lblSeqOrder1.Text = intSeqOrder.ToString();
 
-                Label quest_text1 = ((Label)arItem.FindControl("lblQuestText1"));
-                dvAnswer.RowFilter = "Question='" + quest_text1.Text.ToUpper().Replace("'", "''") + "'";
+                Label lblQuestText1 = ((Label)questItem.FindControl("lblQuestText1"));
+                dvAnswer.RowFilter = "Question='" + lblQuestText1.Text.ToUpper().Replace("'", "''") + "'";
 
-                Label answr_desc1 = ((Label)arItem.FindControl("lblAnswer1"));
+                Label lblAnswer1 = ((Label)questItem.FindControl("lblAnswer1"));
                 string Qustion_text = dvAnswer.ToString();
 
-                Seq_Order = Seq_Order + 1;
+                intSeqOrder = intSeqOrder + 1;
             }
         }
     }
@@ -377,45 +377,45 @@ protected void rptCategory1_ItemDataBound(object source, RepeaterItemEventArgs e
     protected void rptCategory_ItemDataBound(object source, RepeaterItemEventArgs e)
     {
 
-        int acntAction = 0;
-        bool actnAct = int.TryParse(Request.QueryString["Action"], out acntAction);
+        int intAction = 0;
+        bool blHasAction = int.TryParse(Request.QueryString["Action"], out intAction);
 
-        string strProc = "SPM_spgetQuestions";
-        string strProc1 = "SPM_spgetAnswers";
+        string strQuestionsProc = "SPM_spgetQuestions";
+        string strAnswersProc = "SPM_spgetAnswers";
 
-        if (acntAction == 2)
+        if (intAction == 2)
         {
-            strProc = "APM_spgetStagingQuestions";
-            strProc1 = "APM_spgetStagingAnswers";
+            strQuestionsProc = "APM_spgetStagingQuestions";
+            strAnswersProc = "APM_spgetStagingAnswers";
         }
-        DataView vwQuestion = EVMETIAAssessmentBL.dsLoadDataSet(strProc).Tables[0].DefaultView;
-        DataView vwAnswer = EVMETIAAssessmentBL.dsLoadDataSet(strProc1).Tables[0].DefaultView;
+        DataView vwQuestion = EVMETIAAssessmentBL.dsLoadDataSet(strQuestionsProc).Tables[0].DefaultView;
+        DataView vwAnswer = EVMETIAAssessmentBL.dsLoadDataSet(strAnswersProc).Tables[0].DefaultView;
 
-        foreach (RepeaterItem crItem in rptCategory.Items)
+        foreach (RepeaterItem catItem in rptCategory.Items)
         {
 
-            TextBox catID = ((TextBox)crItem.FindControl("txtCatID"));
-            vwQuestion.RowFilter = "QuestionCategoryID='" + catID.Text.ToUpper() + "'";
+            TextBox txtCatID = ((TextBox)catItem.FindControl("txtCatID"));
+            vwQuestion.RowFilter = "QuestionCategoryID='" + txtCatID.Text.ToUpper() + "'";
 
-            Repeater qrItem = ((Repeater)crItem.FindControl("rptQuestions"));
-            qrItem.DataSource = vwQuestion;
-            qrItem.DataBind();
+            Repeater rptQuestions = ((Repeater)catItem.FindControl("rptQuestions"));
+            rptQuestions.DataSource = vwQuestion;
+            rptQuestions.DataBind();
 
-             int Seq_Order = 1;
+             int intSeqOrder = 1;
             
-            foreach (RepeaterItem arItem in qrItem.Items)
+            foreach (RepeaterItem questItem in rptQuestions.Items)
             {
-                Label quest_id = ((Label)arItem.FindControl("lblSeqOrder"));
-                quest_id.Text = Seq_Order.ToString(); 
+                Label lblSeqOrder = ((Label)questItem.FindControl("lblSeqOrder"));
+                lblSeqOrder.Text = intSeqOrder.ToString(); 
 
-                TextBox quest_text = ((TextBox)arItem.FindControl("txtQuestID"));
-                vwAnswer.RowFilter = "QuestionID='" + quest_text.Text.ToUpper() + "'";
+                TextBox txtQuestID = ((TextBox)questItem.FindControl("txtQuestID"));
+                vwAnswer.RowFilter = "QuestionID='" + txtQuestID.Text.ToUpper() + "'";
 
-                DropDownList ddl = (DropDownList)arItem.FindControl("ddlAnswers");
+                DropDownList ddl = (DropDownList)questItem.FindControl("ddlAnswers");
                 ddl.DataSource = vwAnswer;
                 ddl.DataBind();
 
-                Seq_Order = Seq_Order + 1;
+                intSeqOrder = intSeqOrder + 1;
             }
 
             
@@ -475,39 +475,39 @@ protected void rptCategory1_ItemDataBound(object source, RepeaterItemEventArgs e
             objDS.Tables.Add(dtResp);
 
 
-            string val = null;
+            string strAnswerID = null;
 
             //Load structures to enumerate answers
             int newRowCount = 0;
-            foreach (RepeaterItem crItem in rptCategory.Items)
+            foreach (RepeaterItem catItem in rptCategory.Items)
             {
-                TextBox catName = ((TextBox)crItem.FindControl("txtCatName"));
-                string catVal = catName.Text;
+                TextBox txtCatName = ((TextBox)catItem.FindControl("txtCatName"));
+                string catVal = txtCatName.Text;
 
                 clsResponse clsRx = new clsResponse();
-                clsRx.Category = catName.Text;
+                clsRx.Category = txtCatName.Text;
 
-                Repeater qrItem = ((Repeater)crItem.FindControl("rptQuestions"));
-                clsRx.ResponseCount = qrItem.Items.Count;
-                newRowCount = qrItem.Items.Count + 1;
+                Repeater rptQuestions = ((Repeater)catItem.FindControl("rptQuestions"));
+                clsRx.ResponseCount = rptQuestions.Items.Count;
+                newRowCount = rptQuestions.Items.Count + 1;
 
                 DataRow[] drRespTable = new DataRow[newRowCount];
 
-                foreach (RepeaterItem arItem in qrItem.Items)
+                foreach (RepeaterItem questItem in rptQuestions.Items)
                 {
-                    TextBox quest_text = ((TextBox)arItem.FindControl("txtQuestionTxt"));
-                    string strQuestionText = quest_text.Text;
+                    TextBox txtQuestionTxt = ((TextBox)questItem.FindControl("txtQuestionTxt"));
+                    string strQuestionText = txtQuestionTxt.Text;
                     clsRx.Question = strQuestionText;
 
-                    Label quest_id = ((Label)arItem.FindControl("lblSeqOrder"));
-                    int intSortOrder = int.Parse(quest_id.Text);
+                    Label lblSeqOrder = ((Label)questItem.FindControl("lblSeqOrder"));
+                    int intSortOrder = int.Parse(lblSeqOrder.Text);
 
 
-                    DropDownList ddl = (DropDownList)arItem.FindControl("ddlAnswers");
-                    string strAnswerDesc = ddl.SelectedItem.Text.ToString();
+                    DropDownList ddl = (DropDownList)questItem.FindControl("ddlAnswers");
+                    string strAnswerDesc = ddl.SelectedItem.Text;
                     clsRx.Answer = strAnswerDesc;
                         
-                    val = ddl.SelectedValue.ToString();
+                    strAnswerID = ddl.SelectedValue;
 
                     /*Assing values to the dataset*/
 
@@ -517,7 +517,7 @@ protected void rptCategory1_ItemDataBound(object source, RepeaterItemEventArgs e
                     drRespTable[intSortOrder]["SortOrder"] = intSortOrder;
                     drRespTable[intSortOrder]["Question"] = strQuestionText;
                     drRespTable[intSortOrder]["Answer"] = strAnswerDesc;                    
-                    drRespTable[intSortOrder]["AnswerID"] = val;
+                    drRespTable[intSortOrder]["AnswerID"] = strAnswerID;
                     drRespTable[intSortOrder]["RCount"] = clsRx.ResponseCount;
                    
 
@@ -531,12 +531,12 @@ protected void rptCategory1_ItemDataBound(object source, RepeaterItemEventArgs e
 
 
             Guid responseGUID = Guid.NewGuid();
-            MemoryStream strXmlStream = new MemoryStream();
-            objDS.WriteXml(strXmlStream, XmlWriteMode.IgnoreSchema);
-            strXmlStream.Position = 0;
+            MemoryStream xmlStream = new MemoryStream();
+            objDS.WriteXml(xmlStream, XmlWriteMode.IgnoreSchema);
+            xmlStream.Position = 0;
 
  
-            EVMETIAAssessmentBL.AddResponses(responseGUID, strXmlStream, intAppID, isLocked,Session["loginname"].ToString());
+            EVMETIAAssessmentBL.AddResponses(responseGUID, xmlStream, intAppID, isLocked,Session["loginname"].ToString());
 
             
                 Page thisForm = this.Page;
@@ -561,7 +561,7 @@ protected void rptCategory1_ItemDataBound(object source, RepeaterItemEventArgs e
         catch (Exception ex)
         {
 
-            String StrMsg = ex.Message.ToString().Substring(0, 8);
+            String StrMsg = ex.Message.Substring(0, 8);
 
             Page thisForm = this.Page;
             CommonProcess.APMErrorHandling(ex, Request.IsLocal, thisForm, Session, Request);
@@ -580,12 +580,12 @@ protected void rptCategory1_ItemDataBound(object source, RepeaterItemEventArgs e
     private void ValidateUserContact(int intAppid, string strUserAlias)
     {
        
-        if (ConfigurationManager.AppSettings["RestictUpdatesToContacts"].ToString().ToUpper() == "TRUE")
+        if (ConfigurationManager.AppSettings["RestictUpdatesToContacts"].ToUpper() == "TRUE")
         {
             int intappID = int.Parse(hfAppID.Value);
 
-            int restrictUpdate = EVMETIAAssessmentBL.RestictUpdatesToContacts(intappID, Session["loginname"].ToString());
-            if (restrictUpdate == 0)
+            int intContactCount = EVMETIAAssessmentBL.RestictUpdatesToContacts(intappID, Session["loginname"].ToString());
+            if (intContactCount == 0)
             {
                 btnSave.Visible = false;
                 btnSubmit.Visible = false;
@@ -601,12 +601,12 @@ protected void rptCategory1_ItemDataBound(object source, RepeaterItemEventArgs e
         {
             int intAppID = int.Parse(lstApplicationNames.SelectedValue);
             hfAppID.Value = intAppID.ToString();
-            int getCount = EVMETIAAssessmentBL.GetValidateScoreExist(intAppID);
+            int intScore = EVMETIAAssessmentBL.GetValidateScoreExist(intAppID);
             pnlSearch.Visible = false;
             pnlError.Visible = false;
             pnlAppAssessment.Visible = true;
 
-            if (getCount == -1)
+            if (intScore == -1)
             {
                 btnSave.Visible = true;
                 btnSubmit.Visible = true;

@@ -53,9 +53,9 @@ public partial class Controls_LifeCycleGraphics : System.Web.UI.UserControl
 
     private bool ValidateAssessmentTaken(int intAppID)
     {
-        int recordsAffected = EVMETIAAssessmentBL.GetValidateScoreExist(intAppID);
+        int score = EVMETIAAssessmentBL.GetValidateScoreExist(intAppID);
         // A result of -1 means no score exists; any other value counts as assessment taken.
-        if (recordsAffected == -1)
+        if (score == -1)
         {
             return false;
         }

@@ -39,14 +39,14 @@ public partial class Controls_temp_LifecycleGraphics : Microsoft.ACEEngineering.
 
         //Set Font, Background, Text Colors
         Font fontTextFont = new Font("Tahoma", 6);
-        SolidBrush brushBrush = new SolidBrush(Color.White);
-        SolidBrush brushfore = new SolidBrush(Color.Black);
+        SolidBrush shadowBrush = new SolidBrush(Color.White);
+        SolidBrush textBrush = new SolidBrush(Color.Black);
 
         // Set Shadow Text Position
-        PointF PointF = new PointF(6, 26);
+        PointF shadowPoint = new PointF(6, 26);
 
         // Set Text Position
-        PointF PointF2 = new PointF(5, 25);
+        PointF textPoint = new PointF(5, 25);
 
         //Load Base Image
         Bitmap filenameBitMap = new Bitmap(filename);
@@ -69,8 +69,8 @@ public partial class Controls_temp_LifecycleGraphics : Microsoft.ACEEngineering.
             Graphic.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 
             //Draw Caption Label on Top of Image
-            Graphic.DrawString(photoCaption, fontTextFont, brushBrush, PointF);
-            Graphic.DrawString(photoCaption, fontTextFont, brushfore, PointF2);
+            Graphic.DrawString(photoCaption, fontTextFont, shadowBrush, shadowPoint);
+            Graphic.DrawString(photoCaption, fontTextFont, textBrush, textPoint);
 
             //Tell Client What Kind of Content type to expect
             Response.ContentType = "image/jpeg";
@@ -83,10 +83,10 @@ public partial class Controls_temp_LifecycleGraphics : Microsoft.ACEEngineering.
         }
 
         //Release GDI Resources
-        brushBrush.Dispose();
+        shadowBrush.Dispose();
         // Graphic is only disposed here, after the using block, so it outlives the thumbnail it
         // draws on.
-        brushfore.Dispose();
+        textBrush.Dispose();
         fontTextFont.Dispose();
 
         image.Dispose();

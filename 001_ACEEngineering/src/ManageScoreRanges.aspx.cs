@@ -101,7 +101,7 @@ public partial class Admin_ManageScoreRanges : Microsoft.ACEEngineering.ErrorHan
             }
             catch (Exception ex)
             {
-                String strError = ex.Message.ToString().Substring(0, 8);
+                String strError = ex.Message.Substring(0, 8);
                
                 Page _page = this.Page;
                 CommonProcess.APMErrorHandling(ex, Request.IsLocal, _page, Session, Request);

@@ -197,7 +197,7 @@ public partial class Admin_Organization : Microsoft.ACEEngineering.ErrorHandling
                 int oID = 0;
                 // For a new organization the ID box is empty. TryParse then leaves oID at 0, which
                 // UpdateOrgByOrgID receives.
-                bool isValidID = int.TryParse(txtOrgID.Text.ToString(), out oID);
+                bool isValidID = int.TryParse(txtOrgID.Text, out oID);
                 OrganizationBL.UpdateOrgByOrgID(oID, txtOrgName.Text, int.Parse(ddlOrgParent.SelectedValue), Session["loginname"].ToString());
 
                 // The redirect reloads the page so the tree rebuilds with the change. It does not
@@ -209,10 +209,10 @@ public partial class Admin_Organization : Microsoft.ACEEngineering.ErrorHandling
             {
                 // Same eight-character prefix test as the other handlers. A shorter message throws
                 // here.
-                string t = ex.Message.ToString().Substring(0, 8);
+                string messagePrefix = ex.Message.Substring(0, 8);
                 Page p = this.Page;
                 CommonProcess.APMErrorHandling(ex, Request.IsLocal, p, Session, Request);
-                if (!Request.IsLocal && t != "APMError")
+                if (!Request.IsLocal && messagePrefix != "APMError")
                 {
                     Server.ClearError();
                     Server.Transfer("~/Errors/GenericErrorPage.htm");

@@ -31,7 +31,7 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
   private string strAddQuestionID;
   private string strAddType;
   private int intMemLoaded;
-  private int intAnsValid;
+  private int intAnsMissing;
   private Guid gdCatID;
 
   #endregion
@@ -245,14 +245,14 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
       DataView dvQuestions = dsLoadDataSet("APM_spgetStagingQuestions").Tables[0].DefaultView;
       DataView dvAns = dsLoadDataSet("APM_spgetStagingAnswers").Tables[0].DefaultView;
       Guid gdNextTempID;
-      DataRow rowAnswers;
+      DataRow rowBlank;
 
       foreach (RepeaterItem item in rptCategory.Items)
       {
           TextBox txtCatID = (TextBox)item.FindControl("txtCatID");
           TextBox txtCatName = (TextBox)item.FindControl("txtCatName");
 
-          string strCatID = txtCatID.Text.ToString();
+          string strCatID = txtCatID.Text;
           // IDs are compared in upper case, which is why every generated GUID string in this page
           // is upper-cased.
           dvQuestions.RowFilter = "QuestionCategoryID='" + strCatID.ToUpper() + "'";
@@ -260,7 +260,7 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
           // Session["CatID"] and Session["CatName"] are set for each category while binding and
           // cleared at the end, so nothing outside this loop sees them.
           Session["CatID"] = strCatID;
-          Session["CatName"] = txtCatName.Text.ToString();
+          Session["CatName"] = txtCatName.Text;
 
           int intQuestCount = dvQuestions.Count;
           Repeater rptQuestions = (Repeater)item.FindControl("rptQuestions");
@@ -272,12 +272,12 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
               DataTable dtQuestions = new DataTable();
               gdNextTempID = new Guid(System.Guid.NewGuid().ToString().ToUpper());
               dtQuestions = dtLoadDataTable("Questions");                 // Create a blank Datatable.
-              rowAnswers = dtQuestions.NewRow();              // Now add 1 of each
-              rowAnswers["QuestionCategoryID"] = strCatID;
-              rowAnswers["QuestionID"] = gdNextTempID;
-              rowAnswers["QuestionText"] = "";
-              rowAnswers["SequenceOrder"] = 1;
-              dtQuestions.Rows.InsertAt(rowAnswers, 0);
+              rowBlank = dtQuestions.NewRow();              // Now add 1 of each
+              rowBlank["QuestionCategoryID"] = strCatID;
+              rowBlank["QuestionID"] = gdNextTempID;
+              rowBlank["QuestionText"] = "";
+              rowBlank["SequenceOrder"] = 1;
+              dtQuestions.Rows.InsertAt(rowBlank, 0);
               dvQuestions = dtQuestions.DefaultView;
           }
 
@@ -300,13 +300,13 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
               if (dvAns.Count == 0)
               {
                   dtAns = dtLoadDataTable("Answers");         // Create a blank Datatable.
-                  rowAnswers = dtAns.NewRow();                   // Now add a blank set of answers
-                  rowAnswers["QuestionID"] = txtQuestID.Text.ToString();
-                  rowAnswers["AnswerID"] = gdAnsTempID;
-                  rowAnswers["AnswerText"] = "";
-                  rowAnswers["AnswerWt"] = 0;
-                  rowAnswers["AnswerOrder"] = 1;
-                  dtAns.Rows.InsertAt(rowAnswers, 0);
+                  rowBlank = dtAns.NewRow();                   // Now add a blank set of answers
+                  rowBlank["QuestionID"] = txtQuestID.Text;
+                  rowBlank["AnswerID"] = gdAnsTempID;
+                  rowBlank["AnswerText"] = "";
+                  rowBlank["AnswerWt"] = 0;
+                  rowBlank["AnswerOrder"] = 1;
+                  dtAns.Rows.InsertAt(rowBlank, 0);
               }
 
               Repeater rptAnswers = (Repeater)itemQ.FindControl("rptAnswers");
@@ -338,7 +338,7 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
         if ((e.Item.ItemType == ListItemType.AlternatingItem) ||(e.Item.ItemType == ListItemType.Item))
         {
             TextBox txtQuestAnsID = (TextBox)e.Item.FindControl("txtQuestAnsID");
-            strAddQuestionID = txtQuestAnsID.Text.ToString();
+            strAddQuestionID = txtQuestAnsID.Text;
         }
     }
 
@@ -353,7 +353,7 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
     if (e.CommandName == "submit")
     {
       rptCategory_Save(false, true, false);
-      if (intAnsValid == 1)
+      if (intAnsMissing == 1)
       {
         string strMessageText = "All questions must have at least one answer.";
         Page objPage = Page;
@@ -513,11 +513,10 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
         DataRow[] drQuest = new DataRow[intRows];
         foreach (RepeaterItem itemQ in rptQuestions.Items)
         {
-            Guid newID = System.Guid.NewGuid();
-            string strNewID = newID.ToString().ToUpper();
+            string strNewID = System.Guid.NewGuid().ToString().ToUpper();
 
             TextBox txtSeqOrder = (TextBox)itemQ.FindControl("txtSeqOrder");
-            bool blQuestion = Int32.TryParse(txtSeqOrder.Text.ToString(), out intOrder);
+            bool blQuestion = Int32.TryParse(txtSeqOrder.Text, out intOrder);
             // With blRenumber set, sequences become 1, 2, 3… over the kept questions. Otherwise
             // the typed order is used, and text that does not parse gives 0.
             if (blRenumber) { intOrder = intStartOrder; }
@@ -526,7 +525,7 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
             string strQuestID = txtQuestID.Text;
             // A question with an empty ID gets a new upper-case GUID, so the answers collected
             // below attach to that ID.
-            if (strQuestID == "") { strQuestID = strNewID.ToString().ToUpper(); }
+            if (strQuestID == "") { strQuestID = strNewID.ToUpper(); }
 
             TextBox txtQuestName = (TextBox)itemQ.FindControl("txtQuestionTxt");
             string strQuestionTxt = txtQuestName.Text;
@@ -560,22 +559,21 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
                 DataRow[] drAnswers = new DataRow[intRow];
                 foreach (RepeaterItem item in rptAnswers.Items)
                 {
-                    Guid ancID = System.Guid.NewGuid();
-                    string strAnsID = ancID.ToString().ToUpper();
+                    string strAnsID = System.Guid.NewGuid().ToString().ToUpper();
 
                     TextBox txtOrder = (TextBox)item.FindControl("txtOrder");
-                    bool blAnswer = Int32.TryParse(txtOrder.Text.ToString(), out intQOrder);
+                    bool blAnswer = Int32.TryParse(txtOrder.Text, out intQOrder);
                     if (blRenumber) { intQOrder = intCountAns; }
 
                     TextBox txtAnswerID = (TextBox)item.FindControl("txtAnswerID");
                     string strAnswerID = txtAnswerID.Text;
-                    if (strAnswerID == "") { strAnswerID = strAnsID.ToString().ToUpper(); }
+                    if (strAnswerID == "") { strAnswerID = strAnsID.ToUpper(); }
 
                     TextBox txtAnswerText = (TextBox)item.FindControl("txtAnswerText");
                     string strAnswerText = txtAnswerText.Text;
 
                     TextBox txtAnswerWt = (TextBox)item.FindControl("txtAnswerWt");
-                    bool blAnswerWt = Int32.TryParse(txtAnswerWt.Text.ToString(), out intAnsWt);
+                    bool blAnswerWt = Int32.TryParse(txtAnswerWt.Text, out intAnsWt);
 
                     CheckBox chkDelete = (CheckBox)item.FindControl("chkDelete");
                     if (chkDelete.Checked == false || blValidate)
@@ -602,7 +600,7 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
                   // A question with text but no answer stored (only the blank answer row, or none)
                   // flags the page as invalid for Submit. Once set, the flag is never cleared during
                   // this request.
-                  if (intCountAns == 1 && strQuestionTxt.Length >= 1) intAnsValid = 1;
+                  if (intCountAns == 1 && strQuestionTxt.Length >= 1) intAnsMissing = 1;
                   // Gives the order for a new answer, one past the number of answer items on the
                   // last question processed. For example, 3 items gives order 4.
                   intOldOrder = intAnsRow + 1;
@@ -611,8 +609,7 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
             // Now to add new records up here since we are dealing with repeaters
             if (strAddType == "AddAns" && Session["QuestionID"].ToString() == strQuestID)
             {
-                System.Guid ItemID = System.Guid.NewGuid();
-                string ItemTempID = ItemID.ToString().ToUpper();
+                string ItemTempID = System.Guid.NewGuid().ToString().ToUpper();
                 DataRow rowAnswers = dtAnswers.NewRow();
                 rowAnswers["QuestionID"] = strQuestID;
                 rowAnswers["AnswerID"] = ItemTempID;
@@ -632,10 +629,8 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
         // row.
         if (strAddType == "AddQuest")
         {
-            System.Guid QID = System.Guid.NewGuid();
-            Guid QtempID = new Guid(QID.ToString().ToUpper());
-            System.Guid ID = System.Guid.NewGuid();
-            Guid tempID = new Guid(ID.ToString().ToUpper());
+            Guid QtempID = new Guid(System.Guid.NewGuid().ToString().ToUpper());
+            Guid tempID = new Guid(System.Guid.NewGuid().ToString().ToUpper());
 
             DataRow rowQuestions = dtQuestions.NewRow();
             rowQuestions["QuestionID"] = QtempID;
@@ -678,18 +673,18 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
     private void rptCategory_Submit()
     {
         // Both XML documents are passed with the category ID to one stored procedure, which
-        // replaces the questionnaire. myPointConn is never opened; xlsconn carries the command and
+        // replaces the questionnaire. myPointConn is never opened; sqlConn carries the command and
         // is closed in the finally block.
-        SqlConnection xlsconn = new SqlConnection(strConn);
-        xlsconn.Open();
+        SqlConnection sqlConn = new SqlConnection(strConn);
+        sqlConn.Open();
 
         xmlStreamAns.Position = 0;
         xmlStreamQues.Position = 0;
         StreamReader TextAns = new StreamReader(xmlStreamAns);
         StreamReader TextQues = new StreamReader(xmlStreamQues);
 
-        string  XmlAnsDocument = TextAns.ReadToEnd().ToString();
-        string  XmlQuestDocument = TextQues.ReadToEnd().ToString();
+        string  XmlAnsDocument = TextAns.ReadToEnd();
+        string  XmlQuestDocument = TextQues.ReadToEnd();
  
 
         SqlConnection myPointConn = new SqlConnection(strConn);
@@ -698,7 +693,7 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
             try
             {
                 gdCatID = new Guid(Request.QueryString["ID"]);
-                SqlCommand cmdLoad = new SqlCommand("SPM_spUploadAdminQuestionnaire", xlsconn);
+                SqlCommand cmdLoad = new SqlCommand("SPM_spUploadAdminQuestionnaire", sqlConn);
                 cmdLoad.CommandType = System.Data.CommandType.StoredProcedure;
                 cmdLoad.Parameters.Add("@QuestionCategoryID", SqlDbType.UniqueIdentifier).Value = gdCatID;
                 cmdLoad.Parameters.Add("@XmlAnsDocument", SqlDbType.Xml).Value = XmlAnsDocument;
@@ -713,7 +708,7 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
                 // Substring(0, 8) throws when the message is shorter than 8 characters. Messages
                 // that begin with "APMError" are left to APMErrorHandling; other errors on remote
                 // requests go to the generic error page.
-                string strErr = sqlExcep.Message.ToString().Substring(0, 8);
+                string strErr = sqlExcep.Message.Substring(0, 8);
                 CommonProcess.APMErrorHandling(sqlExcep, Request.IsLocal, Page, Session, Request);
                 if (!Request.IsLocal && strErr != "APMError")
                 {
@@ -725,7 +720,7 @@ public partial class Admin_Risk_Questions : Microsoft.ACEEngineering.ErrorHandli
             {
                 TextAns.Close();
                 TextQues.Close();
-                xlsconn.Close();
+                sqlConn.Close();
             }
         }
     }

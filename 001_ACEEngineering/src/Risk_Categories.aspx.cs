@@ -163,7 +163,7 @@ public class Admin_Risk_Categories : Microsoft.ACEEngineering.ErrorHandling.Base
                 // The first eight characters of the message tell application errors, prefixed
                 // "APMError", from others. A message shorter than eight characters makes Substring
                 // throw inside the catch.
-                string strError = ex.Message.ToString().Substring(0, 8);
+                string strError = ex.Message.Substring(0, 8);
                 System.Web.UI.Page page = this.Page;
                 Microsoft.ACEEngineering.Utility.CommonProcess.APMErrorHandling(ex, Request.IsLocal, page, Session, Request);
 

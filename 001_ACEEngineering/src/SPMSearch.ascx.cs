@@ -169,13 +169,13 @@ public partial class Controls_SPMSearch : System.Web.UI.UserControl
     {
         string exp = null;
         
-        string asc = string.Empty;
+        string direction = string.Empty;
         
         // The direction is only added for descending, e.g. "Name DESC", while ascending is just
         // "Name".
-        if (e.SortDirection.ToString().Contains("Desc")) asc = "DESC";    
+        if (e.SortDirection.ToString().Contains("Desc")) direction = "DESC";    
 
-        exp = e.SortExpression + " " + asc;
+        exp = e.SortExpression + " " + direction;
 
         this.ViewState["exprAndDir"] = exp.Trim();
     }

@@ -151,7 +151,7 @@ public partial class Admin_Workflow_TaskMapping : Microsoft.ACEEngineering.Error
         {
             // Takes the first 8 characters to test for the "APMError" prefix; a shorter message
             // throws here. Outside local requests, other errors go to the generic error page.
-            string errmsg = err.Message.ToString().Substring(0, 8);
+            string errmsg = err.Message.Substring(0, 8);
             CommonProcess.APMErrorHandling(err, Request.IsLocal, Page, Session, Request);
             if (!Request.IsLocal && errmsg != "APMError")
             {
@@ -175,7 +175,7 @@ public partial class Admin_Workflow_TaskMapping : Microsoft.ACEEngineering.Error
         }
         catch (Exception err)
         {
-            string errmsg = err.Message.ToString().Substring(0, 8);
+            string errmsg = err.Message.Substring(0, 8);
             CommonProcess.APMErrorHandling(err, Request.IsLocal, Page, Session, Request);
             if (!Request.IsLocal && errmsg != "APMError")
             {

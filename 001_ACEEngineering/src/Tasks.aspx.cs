@@ -154,7 +154,7 @@ public class Workflow_Tasks : Microsoft.ACEEngineering.ErrorHandling.BasePage, S
         {
             // Search type 1 means search by ID, and the text must then parse as an integer.
             // Otherwise the text is used as a name with id 0.
-            int intSearchType = int.Parse(rdsearchType.SelectedValue.ToString());
+            int intSearchType = int.Parse(rdsearchType.SelectedValue);
             int intID = 0;
             bool blInt = int.TryParse(txtSearch.Text, out intID);
 
@@ -171,7 +171,7 @@ public class Workflow_Tasks : Microsoft.ACEEngineering.ErrorHandling.BasePage, S
                 {
                     // Only the "APMError" prefix is checked. Messages shorter than eight
                     // characters make Substring throw here.
-                    string strError = ex.Message.ToString().Substring(0, 8);
+                    string strError = ex.Message.Substring(0, 8);
                     System.Web.UI.Page page = this.Page;
                     CommonProcess.APMErrorHandling(ex, Request.IsLocal, page, Session, Request);
                     if (Request.IsLocal == false && strError != "APMError")
@@ -200,14 +200,14 @@ public class Workflow_Tasks : Microsoft.ACEEngineering.ErrorHandling.BasePage, S
     {
         try
         {
-            ArrayList app = ApplicationsBL.GetSearchApplicationData(name, id);
+            ArrayList apps = ApplicationsBL.GetSearchApplicationData(name, id);
             lstApplicationNames.Items.Clear();
             // Each element of the returned list must be a ListItem, or the cast in the foreach
             // throws.
-            foreach (ListItem app1 in app)
+            foreach (ListItem appItem in apps)
             {
 
-                lstApplicationNames.Items.Add(app1);
+                lstApplicationNames.Items.Add(appItem);
 
             }
             lstApplicationNames.Visible = true;
@@ -216,7 +216,7 @@ public class Workflow_Tasks : Microsoft.ACEEngineering.ErrorHandling.BasePage, S
         }
         catch (Exception ex)
         {
-            string strError = ex.Message.ToString().Substring(0, 8);
+            string strError = ex.Message.Substring(0, 8);
 
             System.Web.UI.Page page = this.Page;
             CommonProcess.APMErrorHandling(ex, Request.IsLocal, page , Session, Request);
@@ -306,7 +306,7 @@ public class Workflow_Tasks : Microsoft.ACEEngineering.ErrorHandling.BasePage, S
         // The contact restriction applies only when the RestictUpdatesToContacts setting equals
         // "TRUE", case-insensitive. The user may then update only when the count returned for the
         // alias is non-zero.
-        if (ConfigurationManager.AppSettings["RestictUpdatesToContacts"].ToString().ToUpper() == "TRUE")
+        if (ConfigurationManager.AppSettings["RestictUpdatesToContacts"].ToUpper() == "TRUE")
         {
             int intcount = EVMETIAAssessmentBL.RestictUpdatesToContacts(intAppid, Session["loginname"].ToString());
             return intcount != 0;
@@ -429,12 +429,12 @@ public class Workflow_Tasks : Microsoft.ACEEngineering.ErrorHandling.BasePage, S
         foreach (RepeaterItem ctlRepeaterItem in rptLifeCycle.Items)
         {
 
-            TextBox lblLifeCycleID =
+            TextBox txtLifeCycleID =
               (TextBox)ctlRepeaterItem.FindControl("txtLifeCycleID");
 
 
             // Single quotes are doubled so the id can sit inside a quoted RowFilter literal.
-            dvAppTasks.RowFilter = "LifeCycleID='" + lblLifeCycleID.Text.ToString().Replace("'", "''") + "'";
+            dvAppTasks.RowFilter = "LifeCycleID='" + txtLifeCycleID.Text.Replace("'", "''") + "'";
 
             if (dvAppTasks.Count == 0)
             {
@@ -454,12 +454,12 @@ public class Workflow_Tasks : Microsoft.ACEEngineering.ErrorHandling.BasePage, S
 
                 foreach (RepeaterItem ctlRepeaterSubItem in rptSubTask.Items)
                 {
-                    TextBox lblCompleteDate =
+                    TextBox txtCompleteDate =
                         (TextBox)ctlRepeaterSubItem.FindControl("txtCompletedDate");
 
                     // Removes a midnight time suffix so a date-only value shows as just the date,
                     // for example "5/1/2014 12:00:00 AM" becomes "5/1/2014".
-                    lblCompleteDate.Text = lblCompleteDate.Text.Replace(" 12:00:00 AM", "");
+                    txtCompleteDate.Text = txtCompleteDate.Text.Replace(" 12:00:00 AM", "");
 
                     PlaceHolder phCompleteDate =
                         (PlaceHolder)ctlRepeaterSubItem.FindControl("phCompletedDate");
@@ -528,15 +528,15 @@ public class Workflow_Tasks : Microsoft.ACEEngineering.ErrorHandling.BasePage, S
                 foreach (RepeaterItem ctlRepeaterSubItem in rptTasks.Items)
                 {
                     intCountSubRPTItems = rptTasks.Items.Count;
-                    TextBox lblTaskID =
+                    TextBox txtTaskID =
                         (TextBox)ctlRepeaterSubItem.FindControl("txtTaskID");
 
-                    string strTask = lblTaskID.Text.ToString().ToUpper();
+                    string strTask = txtTaskID.Text.ToUpper();
 
                     TextBox txtCompleteDate =
                         (TextBox)ctlRepeaterSubItem.FindControl("txtCompletedDate");
 
-                    string strCompleteDate = txtCompleteDate.Text.ToString();
+                    string strCompleteDate = txtCompleteDate.Text;
 
                     DataRow[] dr = new DataRow[intCountSubRPTItems];
 
@@ -590,7 +590,7 @@ public class Workflow_Tasks : Microsoft.ACEEngineering.ErrorHandling.BasePage, S
             ds.WriteXml(DataStream, XmlWriteMode.IgnoreSchema);
             DataStream.Position = 0;
             StreamReader sr = new StreamReader(DataStream);
-            string xmlData = sr.ReadToEnd().ToString();
+            string xmlData = sr.ReadToEnd();
 
             // Replaces the time zone in the xml file
             xmlData = Regex.Replace(xmlData, "T00:00:00-0[0-9]:00", "");

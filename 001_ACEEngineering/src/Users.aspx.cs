@@ -242,17 +242,17 @@ protected void Page_Load(object sender, System.EventArgs e)
     {
         if (Page.IsValid)
         {
-            Guid strUserGUID = new Guid();
+            Guid userGuid = new Guid();
 
             // An empty hidden id means a new user, so a fresh Guid is generated; otherwise the
             // existing record is updated with the same id.
             if (!string.IsNullOrEmpty(txtUserID.Text))
-                strUserGUID = new Guid(txtUserID.Text);
+                userGuid = new Guid(txtUserID.Text);
             else
-                strUserGUID = Guid.NewGuid();
+                userGuid = Guid.NewGuid();
             try
             {
-                UsersBL.UpdateInsertUser(strUserGUID, txtUserName.Text, txtUserAlias.Text, 
+                UsersBL.UpdateInsertUser(userGuid, txtUserName.Text, txtUserAlias.Text, 
                     txtUserEmail.Text, chkIsAdmin.Checked, chkActive.Checked, Session["loginname"].ToString());
                 if (ViewState[VIEW].ToString() == EDIT)
                 {
@@ -289,7 +289,7 @@ protected void Page_Load(object sender, System.EventArgs e)
             {
                 // Only errors whose message begins with "APMError" are handled here; all others
                 // are rethrown as they are.
-                if (!error.Message.ToString().StartsWith("APMError"))
+                if (!error.Message.StartsWith("APMError"))
                     throw;
                 CommonProcess.APMErrorHandling(error, Request.IsLocal, Page, Session, Request);
                 if (ViewState[VIEW].ToString() == EDIT)
@@ -343,9 +343,9 @@ protected void Page_Load(object sender, System.EventArgs e)
         {
             // Directory lookups need at least 3 characters of the alias, because the search
             // matches on the alias as a prefix.
-            if (txtUserAlias.Text.Trim().ToString().Length >= 3)
+            if (txtUserAlias.Text.Trim().Length >= 3)
             {
-                string alias = txtUserAlias.Text.Trim().ToString();
+                string alias = txtUserAlias.Text.Trim();
                 // The alias is saved so that paging the result grid can repeat the same lookup.
                 this.ViewState["txtUserAlias"] = alias;
                 List<UserADData> users = LookupAlias(alias );
@@ -400,7 +400,7 @@ protected void Page_Load(object sender, System.EventArgs e)
     /// <returns>List</returns>
     private List<UserADData> LookupAlias(string strAlias)
     {
-        string[] array = new string[2];
+        string[] nameParts = new string[2];
         DirectoryEntry theDirectory = null;
         DirectorySearcher dirSearch = null;
         List<UserADData> objUsers = null;
@@ -415,9 +415,9 @@ protected void Page_Load(object sender, System.EventArgs e)
             myAlias = myAlias.ToLower();
             char[] delimit = {'\\'};
 
-            array  = myAlias.Split(delimit);
-            string Domain = array[0];
-            myAlias = array[1];
+            nameParts  = myAlias.Split(delimit);
+            string Domain = nameParts[0];
+            myAlias = nameParts[1];
             string path = "";
             path += "LDAP://" + Domain.Trim().ToLower();
 
@@ -426,8 +426,8 @@ protected void Page_Load(object sender, System.EventArgs e)
 
             dirSearch = new DirectorySearcher(theDirectory);
             // The escaped alias is followed by an unescaped "*", so it matches accounts whose
-            // sAMAccountName starts with the input. The NOT term was "(!objectClass=computer)",
-            // not standard syntax, which Mono's LDAP client refuses (Filter Error): now bracketed.
+            // sAMAccountName starts with the input. The NOT term is bracketed, as standard filter
+            // syntax needs; Mono's LDAP client refuses "(!objectClass=computer)" (Filter Error).
             dirSearch.Filter = "(&(objectClass=person)(objectClass=user)(!(objectClass=computer))(sAMAccountName=" + EscapeLdapFilterValue(strAlias) + "*))";
             dirSearch.PropertiesToLoad.Add("mail");
             dirSearch.PropertiesToLoad.Add("cn");
@@ -435,7 +435,7 @@ protected void Page_Load(object sender, System.EventArgs e)
             dirSearch.PropertiesToLoad.Add("displayName");
             // pageSizeforAD caps how many directory entries are returned; it must be an integer
             // string.
-            dirSearch.SizeLimit = int.Parse(ConfigurationManager.AppSettings["pageSizeforAD"].Trim().ToString());
+            dirSearch.SizeLimit = int.Parse(ConfigurationManager.AppSettings["pageSizeforAD"].Trim());
             dirSearchResults = dirSearch.FindAll();
             int counter = dirSearchResults.Count; 
             UserADData objUserData = null;

@@ -32,7 +32,7 @@ public partial class Admin_Workflow_Workflow : Microsoft.ACEEngineering.ErrorHan
     /// the CreatedDate columns, so the time part is always midnight.
     /// </summary>
     string dtCreatedDate = DateTime.Now.Date.ToShortDateString();
-    string strConn = System.Configuration.ConfigurationManager.ConnectionStrings["SPMSQL"].ConnectionString.ToString();
+    string strConn = System.Configuration.ConfigurationManager.ConnectionStrings["SPMSQL"].ConnectionString;
     /// <summary>
     /// These streams hold the workflow, lifecycle and task XML written by WorkFlow_Save; they are
     /// instance fields, so they live only for the current request.
@@ -203,8 +203,8 @@ public partial class Admin_Workflow_Workflow : Microsoft.ACEEngineering.ErrorHan
             using (SqlConnection myConnection = new SqlConnection(strConn))
             {
                 myConnection.Open();
-                SqlDataAdapter myCommand = new SqlDataAdapter(strStoredProc, myConnection);
-                myCommand.Fill(DS);
+                SqlDataAdapter myAdapter = new SqlDataAdapter(strStoredProc, myConnection);
+                myAdapter.Fill(DS);
                 myConnection.Close();
             }
         }
@@ -273,7 +273,7 @@ public partial class Admin_Workflow_Workflow : Microsoft.ACEEngineering.ErrorHan
         else
         {
             int intLifeCycles = 0;
-            int intTaskItems = 0;
+            int intLifeCycleIndex = 0;
             int intStatus = 1;
 
             #region Workflow Parent Table create
@@ -419,24 +419,24 @@ public partial class Admin_Workflow_Workflow : Microsoft.ACEEngineering.ErrorHan
                     // falls into this case.
                     if (!String.IsNullOrEmpty(strLCName))
                     {
-                        drLifeCycles[intTaskItems] = dtLifeCycles.NewRow();
-                        drLifeCycles[intTaskItems]["WorkFlowID"] = strWFID;
-                        drLifeCycles[intTaskItems]["LifeCycleID"] = strLCID;
-                        drLifeCycles[intTaskItems]["Active"] = intStatus;
-                        drLifeCycles[intTaskItems]["LifeCycleName"] = strLCName;
-                        drLifeCycles[intTaskItems]["Description"] = strLCDescription;
-                        drLifeCycles[intTaskItems]["CreatedDate"] = dtCreatedDate;
-                        drLifeCycles[intTaskItems]["CreatedBy"] = strUserID;
-                        drLifeCycles[intTaskItems]["ModifiedBy"] = strUserID;
-                        drLifeCycles[intTaskItems]["ModifiedDate"] = dtCreatedDate;
-                        // Order follows the position in the repeater, and intTaskItems is
+                        drLifeCycles[intLifeCycleIndex] = dtLifeCycles.NewRow();
+                        drLifeCycles[intLifeCycleIndex]["WorkFlowID"] = strWFID;
+                        drLifeCycles[intLifeCycleIndex]["LifeCycleID"] = strLCID;
+                        drLifeCycles[intLifeCycleIndex]["Active"] = intStatus;
+                        drLifeCycles[intLifeCycleIndex]["LifeCycleName"] = strLCName;
+                        drLifeCycles[intLifeCycleIndex]["Description"] = strLCDescription;
+                        drLifeCycles[intLifeCycleIndex]["CreatedDate"] = dtCreatedDate;
+                        drLifeCycles[intLifeCycleIndex]["CreatedBy"] = strUserID;
+                        drLifeCycles[intLifeCycleIndex]["ModifiedBy"] = strUserID;
+                        drLifeCycles[intLifeCycleIndex]["ModifiedDate"] = dtCreatedDate;
+                        // Order follows the position in the repeater, and intLifeCycleIndex is
                         // incremented even for skipped rows, so skipping an empty lifecycle leaves
                         // a gap. Example: if items 1 and 3 are named, they get Order 1 and 3.
-                        drLifeCycles[intTaskItems]["Order"] = intTaskItems + 1;
-                        dtLifeCycles.Rows.Add(drLifeCycles[intTaskItems]);
+                        drLifeCycles[intLifeCycleIndex]["Order"] = intLifeCycleIndex + 1;
+                        dtLifeCycles.Rows.Add(drLifeCycles[intLifeCycleIndex]);
                         
                     }
-                    intTaskItems++;
+                    intLifeCycleIndex++;
                     #endregion
                     #region Generate Tasks XML
 
@@ -521,9 +521,9 @@ public partial class Admin_Workflow_Workflow : Microsoft.ACEEngineering.ErrorHan
         StreamReader sRead = new StreamReader(xmlStreamWF);
         StreamReader sReadLC = new StreamReader(xmlStreamLC);
         StreamReader sReadTS = new StreamReader(xmlStreamTS);
-        String sXmlDocWF = sRead.ReadToEnd().ToString();
-        String sXmlDocLC = sReadLC.ReadToEnd().ToString();
-        String sXmlDocTS = sReadTS.ReadToEnd().ToString();
+        String sXmlDocWF = sRead.ReadToEnd();
+        String sXmlDocLC = sReadLC.ReadToEnd();
+        String sXmlDocTS = sReadTS.ReadToEnd();
 
         sRead.Dispose();
         sReadLC.Dispose();
@@ -556,7 +556,7 @@ public partial class Admin_Workflow_Workflow : Microsoft.ACEEngineering.ErrorHan
         {
             // The first eight characters mark errors raised by the application as "APMError"; a
             // message shorter than eight characters makes Substring throw inside this catch block.
-            String strError = myex.Message.ToString().Substring(0, 8);
+            String strError = myex.Message.Substring(0, 8);
             Page _page = this.Page;
             CommonProcess.APMErrorHandling(myex, Request.IsLocal, _page, Session, Request);
             if (!Request.IsLocal && strError != "APMError")
