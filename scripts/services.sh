@@ -3,7 +3,7 @@
 # fastcgi-mono-server4 and nginx. Sourced by start.sh, stop.sh and test.sh.
 # SPM_DATA (default .data/ in the checkout) holds the databases, logs and generated configs.
 ROOT=$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)
-SITE=$ROOT/001_ACEEngineering
+SITE=$ROOT/ACEEngineering
 DATA=${SPM_DATA:-$ROOT/.data}
 PGBIN=/usr/lib/postgresql/15/bin
 PGPORT=5433
@@ -30,7 +30,7 @@ start_pg() {
   runuser -u postgres -- "$PGBIN/pg_ctl" -D "$DATA/pg" -o "-p $PGPORT -k $PGSOCK -c listen_addresses=127.0.0.1" -l "$DATA/logs/postgresql.log" -w start >/dev/null
   psql_admin -c "DO \$\$BEGIN IF NOT EXISTS (SELECT FROM pg_roles WHERE rolname='spm') THEN CREATE ROLE spm LOGIN PASSWORD 'spm'; END IF; END\$\$;" >/dev/null
   load_db SPM "$SITE/Database/SPM.sql"
-  load_db Portal "$ROOT"/005_MicrosoftInformationSecurityGALD/Database/Portal.sql
+  load_db Portal "$ROOT"/Microsoft.InformationSecurity.GALDEVAN.SecurityPortal.Data/Database/Portal.sql
 }
 
 psql_admin() { psql -h $PGSOCK -p $PGPORT -U postgres -X -q -v ON_ERROR_STOP=1 "$@"; }

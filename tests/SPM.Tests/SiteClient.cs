@@ -150,7 +150,7 @@ namespace SPM.Tests
             MemoryStream pairs = new MemoryStream(), records = new MemoryStream();
             foreach (string[] p in new[] {
                 new[] { "REQUEST_METHOD", request.Method.Method }, new[] { "SCRIPT_NAME", uri.AbsolutePath }, new[] { "PATH_INFO", "" },
-                new[] { "SCRIPT_FILENAME", Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + "/../../../../../001_ACEEngineering" + uri.AbsolutePath.Substring(4)) },
+                new[] { "SCRIPT_FILENAME", Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory + "/../../../../../ACEEngineering" + uri.AbsolutePath.Substring(4)) },
                 new[] { "REQUEST_URI", uri.PathAndQuery }, new[] { "QUERY_STRING", uri.Query.TrimStart('?') },
                 new[] { "SERVER_PROTOCOL", "HTTP/1.1" }, new[] { "SERVER_NAME", "127.0.0.1" }, new[] { "SERVER_ADDR", "127.0.0.1" }, new[] { "SERVER_PORT", "8080" },
                 new[] { "REMOTE_ADDR", RemoteAddress }, new[] { "REMOTE_PORT", "40000" }, new[] { "HTTP_HOST", uri.Authority },

@@ -1,5 +1,5 @@
 -- The Portal database (connection string PortalConnectionString): the widgets a user can put on
--- his page and the ones he has put there. WidgetDataAccess (005_.../src) calls each procedure
+-- his page and the ones he has put there. WidgetDataAccess calls each procedure
 -- through the SQL Server stand-in (stubs/SqlServer) as the function of the same name; OUT
 -- arguments go back as its output parameters, a RETURNS TABLE as its result set.
 -- A user's alias is matched without regard to case, as SQL Server's default collation would.
